@@ -1,0 +1,7 @@
+namespace ELROVEX.DSL.LSP.Checkers.Abstract;
+
+public interface ICheckerFacade
+{
+    void Start();
+    void ConfigureCheckers();
+}
