@@ -1,5 +1,6 @@
 using OmniSharp.Extensions.LanguageServer.Protocol.Models;
 using TreeSitter;
+using Range = OmniSharp.Extensions.LanguageServer.Protocol.Models.Range;
 
 namespace ELROVEX.DSL.LSP;
 
@@ -55,7 +56,7 @@ public static class NodeExtensions
         return node.Child(node.ChildCount() - 1);
     }
 
-    public static bool IsErrorNode(Node node)
+    public static bool IsErrorNode(this Node node)
     {
         return node.Type() == "ERROR";
     }

@@ -1,4 +1,3 @@
-using OmniSharp.Extensions.LanguageServer.Protocol.Models.Semantic;
 
 namespace ELROVEX.DSL.LSP.Abstract;
 

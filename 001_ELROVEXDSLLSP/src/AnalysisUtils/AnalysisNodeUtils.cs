@@ -7,7 +7,7 @@ namespace ELROVEX.DSL.LSP.AnalysisUtils;
 
 public static class AnalysisNodeUtils
 {
-    public static bool IsStatement(Node node)
+    public static bool IsStatement(this Node node)
     {
         return node.Type() switch
         {
@@ -27,7 +27,7 @@ public static class AnalysisNodeUtils
         };
     }
 
-    public static bool IsDeclarationStatement(Node node)
+    public static bool IsDeclarationStatement(this Node node)
     {
         return node.Type() switch
         {
@@ -84,7 +84,7 @@ public static class AnalysisNodeUtils
         return GetFunctionParametersNames(GetParentOfType(node, "function_declaration"), code).OfType<string>();
     }
 
-    public static Node? GetNodeByOffset(Tree tree, Position position, string code)
+    public static Node? GetNodeByOffset(this Tree tree, Position position, string code)
     {
         var offset = TextDocumentUtils.GetOffsetByPosition(code, position);
         // -1 means the position lies outside the text.
@@ -104,23 +104,23 @@ public static class AnalysisNodeUtils
 
     /// <summary>
     /// The colon is found by child index, so these indexes have to follow the grammar's child
-    /// order: index 3 without bases and 4 with them.
+    /// order: index 2 without bases and 4 with them.
     /// </summary>
-    public static Node? GetClassSemicolon(Node classDeclNode)
+    public static Node? GetClassSemicolon(this Node classDeclNode)
     {
         var hasBases = classDeclNode.ChildByFieldName("bases") != null;
-        var semicolonPosition = (uint)(hasBases ? 4 : 3);
+        var semicolonPosition = (uint)(hasBases ? 4 : 2);
         return classDeclNode.Child(semicolonPosition);
     }
 
     /// <summary>
-    /// Index 4 without a return type and 6 with one; the two extra children are the return-type
-    /// tokens before the colon.
+    /// Index 4 without a return type and 5 with one; the extra child is the return type before the
+    /// name.
     /// </summary>
-    public static Node? GetFunctionSemicolon(Node functionDeclNode)
+    public static Node? GetFunctionSemicolon(this Node functionDeclNode)
     {
         var hasReturnType = functionDeclNode.ChildByFieldName("returnType") != null;
-        var semicolonPosition = (uint)(hasReturnType ? 6 : 4);
+        var semicolonPosition = (uint)(hasReturnType ? 5 : 4);
         return functionDeclNode.Child(semicolonPosition);
     }
 
@@ -174,7 +174,7 @@ public static class AnalysisNodeUtils
     /// Missing types and the "Taint" parameter type accept anything. Otherwise types match when the
     /// names are equal or their last dotted segment is equal, ignoring case, so "a.B" matches "b".
     /// </summary>
-    public static bool IsTypeCompatible(string? paramType, string returnType)
+    public static bool IsTypeCompatible(this string? paramType, string returnType)
     {
         if (paramType == null || returnType == null)
             return true;
@@ -197,7 +197,7 @@ public static class AnalysisNodeUtils
         return paramLast.Equals(returnLast, StringComparison.OrdinalIgnoreCase);
     }
 
-    public static FunctionInfo? GetFunctionInfo(Node node, string code)
+    public static FunctionInfo? GetFunctionInfo(this Node node, string code)
     {
         Node? funcNode;
         if (node.Type() == "function_declaration")
@@ -256,7 +256,7 @@ public static class AnalysisNodeUtils
         return current;
     }
 
-    public static Node? FindContainingFunction(Node node)
+    public static Node? FindContainingFunction(this Node node)
     {
         var current = node.Parent();
         while (current != null)
@@ -270,7 +270,7 @@ public static class AnalysisNodeUtils
         return null;
     }
 
-    public static Node? FindParameterDefinition(Node functionNode, string parameterName, string code)
+    public static Node? FindParameterDefinition(this Node functionNode, string parameterName, string code)
     {
         var parameters = functionNode.ChildByFieldName("parameters");
         if (parameters.IsPresent())
@@ -281,7 +281,7 @@ public static class AnalysisNodeUtils
         return null;
     }
 
-    public static List<Node> FindParameterUsages(Node functionNode, string parameterName, string code)
+    public static List<Node> FindParameterUsages(this Node functionNode, string parameterName, string code)
     {
         var usages = new List<Node>();
         var body = functionNode.ChildByFieldName("body");

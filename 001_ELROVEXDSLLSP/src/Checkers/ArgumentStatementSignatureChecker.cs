@@ -1,6 +1,5 @@
 using System.Collections.Immutable;
 using ELROVEX.DSL.LSP.Abstract;
-using ELROVEX.DSL.LSP.Analysis.Extensions;
 using ELROVEX.DSL.LSP.AnalysisUtils;
 using ELROVEX.DSL.LSP.Checkers.Abstract;
 using ELROVEX.DSL.LSP.Checkers.Codes;

@@ -22,8 +22,8 @@ public class SyntaxErrorsChecker : AbstractVisitorChecker<BasicVisitorContext>
     public override Unit VisitNamespaceDecl(Node node, BasicVisitorContext context)
     {
         var nameNode = node.ChildByFieldName("name");
-        // The semicolon has no field name, so it is taken by position as child 3.
-        var semicolonNode = node.Child(3);
+        // The semicolon has no field name, so it is taken by position as child 2.
+        var semicolonNode = node.Child(2);
         var bodyNode = node.ChildByFieldName("body");
 
         // The checks form an else-if chain, so only the first missing part in source order is
@@ -119,6 +119,8 @@ public class SyntaxErrorsChecker : AbstractVisitorChecker<BasicVisitorContext>
             ReportError(context, GetNextCharRangeAfter(GetErrorNode(vulnerableExpr, openParen, node)), DiagnosticCodes.SyntaxDetectExpressionExpected);
         else if (!vulnerType.IsPresent())
             ReportError(context, GetNextCharRangeAfter(GetErrorNode(vulnerType, comma_1, vulnerableExpr, openParen, node)), DiagnosticCodes.SyntaxDetectVulnerTypeExpected);
+        else if (!pvoGrammar.IsPresent())
+            ReportError(context, GetNextCharRangeAfter(GetErrorNode(pvoGrammar, comma_2, vulnerType, comma_1, vulnerableExpr, openParen, node)), DiagnosticCodes.SyntaxDetectPvoGrammarExpected);
         else if (!closeParen.IsPresent())
             ReportError(context, GetNextCharRangeAfter(GetErrorNode(closeParen, pvoGrammar, comma_2, vulnerType, comma_1, vulnerableExpr, openParen, node)), DiagnosticCodes.SyntaxCloseParenExpected);
 

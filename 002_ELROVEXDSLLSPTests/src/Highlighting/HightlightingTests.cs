@@ -30,7 +30,7 @@ public class HightlightingTests : AbstractElrovexLspTest
     {|keyword:class|} {|class:C|}:
         {|keyword:def|} {|function:test|}({|parameter:arg|}):
             {|keyword:return|} {|variable:arg|}.{|macro:filter|}({|readonly:{|parameter:FileName|}|})
-    {|keyword:def|} {|function:tar|}({|param|}):
+    {|keyword:def|} {|function:tar|}({|parameter:param|}):
         {|keyword:return|} {|variable:param|}
 """);
 

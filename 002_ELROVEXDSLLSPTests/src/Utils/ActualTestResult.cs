@@ -19,9 +19,9 @@ public class ActualTestResult
         _sources = TestSourceHelpers.NormalizeLineEndings(sources);
     }
 
-    public void AddMarker(string name, int startLine, int startCol, int endLine, int endCol)
+    public void AddMarker(string name, int line, int column, int endLine, int endColumn)
     {
-        _markers.Add(new(name, startLine, startCol, endLine, endCol));
+        _markers.Add(new(name, line, column, endLine, endColumn));
     }
     
     public string FormatString()

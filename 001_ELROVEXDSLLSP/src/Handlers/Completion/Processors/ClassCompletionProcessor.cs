@@ -29,13 +29,13 @@ public class ClassCompletionProcessor : ICompletionDescriptorProcessor
                 Kind = CompletionItemKind.Snippet,
                 FilterText = string.Join(" ", ["def", "add function..."])
             }.MakeReplacingIfPossible(descriptor.NodeToReplace),
-            new()
+            new CompletionItem()
             {
                 Kind = CompletionItemKind.Keyword,
                 Label = "pass",
 
             }.MakeReplacingIfPossible(descriptor.NodeToReplace),
-            new()
+            new CompletionItem()
             {
                 Kind = CompletionItemKind.Keyword,
                 Label = "def"

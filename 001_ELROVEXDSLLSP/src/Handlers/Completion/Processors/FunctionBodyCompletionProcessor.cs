@@ -25,17 +25,17 @@ public class FunctionBodyCompletionProcessor(IResourcesProvider resourcesProvide
         var availableArguments = AnalysisNodeUtils.GetAvailableArguments(descriptor.NearestNode, descriptor.Code).ToList();
         var completionItems= new List<CompletionItem>()
         {
-            new()
+            new CompletionItem()
             {
                 Label = "pass",
                 Kind = CompletionItemKind.Keyword
             }.MakeReplacingIfPossible(descriptor.NodeToReplace),
-            new()
+            new CompletionItem()
             {
                 Label = "Detect",
                 Kind = CompletionItemKind.Keyword
             }.MakeReplacingIfPossible(descriptor.NodeToReplace),
-            new()
+            new CompletionItem()
             {
                 Label = "return",
                 Kind = CompletionItemKind.Keyword
@@ -47,7 +47,7 @@ public class FunctionBodyCompletionProcessor(IResourcesProvider resourcesProvide
         {
             var argsString = string.Join(",", availableArguments);
             completionItems.Add(
-                new()
+                new CompletionItem()
                 {
                     Label = "add Detect(...)...",
                     InsertText = $"Detect(${{1|{argsString}|}}, ${{2|{_vulnerTypesAsSnippetOptions}|}}, ${{3|{_pvoGrammarsAsSnippetOptions}|}})",
