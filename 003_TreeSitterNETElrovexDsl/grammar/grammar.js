@@ -96,7 +96,7 @@ module.exports = grammar({
 
     untyped_parameter: $ => field('name', $.identifier),
 
-    type_reference: $ => choice('int', $._dotted_name),
+    type_reference: $ => $._dotted_name,
 
     _dotted_name: $ => seq($.identifier, repeat(seq('.', $.identifier))),
 

@@ -268,7 +268,7 @@ public static class CompletionContextAnalyzer
             "class" => CompletionKind.Class,
             "namespace" => CheckNestedContext(lines, blockStartLine, currentLine, currentIndent) switch
             {
-                CompletionKind.NoCompletionNeeded => CompletionKind.Namespace,
+                CompletionKind.Unknown => CompletionKind.Namespace,
                 var context => context
             },
             _ => CompletionKind.Unknown

@@ -1,0 +1,6 @@
+# meta: {"CompletionsAtIndex": ["pass", "Detect", "return", "add Detect(...)..."]}
+namespace app:
+    def check(src, key):
+        Detect(src, XSS, HtmlText)
+        re$$
+        Detect(key, SQL_Injection, SqlQuery)

@@ -1,0 +1,4 @@
+# meta: {"CompletionsAtIndex": ["SqlQuery", "ShellCommand"]}
+namespace app:
+    def check(src):
+        Detect(src, SQL_Injection, S$$)

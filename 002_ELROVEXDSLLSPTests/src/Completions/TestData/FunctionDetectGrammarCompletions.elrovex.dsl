@@ -1,0 +1,4 @@
+# meta: {"CompletionsAtIndex": ["SqlQuery", "HtmlText", "FileName", "ShellCommand", "Url"]}
+namespace app:
+    def check(src):
+        Detect(src, XSS, $$)

@@ -1,0 +1,5 @@
+# meta: {"CompletionsAtIndex": ["HtmlText"]}
+namespace app:
+    class Handler:
+        def check(req):
+            Detect(req, XSS, Ht$$)

@@ -1,0 +1,4 @@
+# meta: {"CompletionsAtIndex": ["Taint", "src", "src.filter(...)", "key", "key.filter(...)"]}
+namespace app:
+    def check(src, key):
+        return src, $$

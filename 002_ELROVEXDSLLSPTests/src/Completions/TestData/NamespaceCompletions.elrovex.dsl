@@ -1,0 +1,7 @@
+# meta: {"CompletionsAtIndex": ["pass", "class", "def", "add class...", "add class with base classes...", "add function...", "add function with return type..."]}
+namespace app:
+    def check(src):
+        return src
+    cl$$
+    def clean(key):
+        return key

@@ -1,0 +1,5 @@
+# meta: {"CompletionsAtIndex": []}
+namespace app:
+    class Handler(Base, $$web.Base2):
+        def check(req):
+            return req

@@ -1,0 +1,5 @@
+# meta: {"CompletionsAtIndex": []}
+namespace app:
+    class Handler$$:
+        def check(req):
+            return req

@@ -1,0 +1,4 @@
+# meta: {"CompletionsAtIndex": []}
+namespace app:
+    def Str check(Str req, int n, resp)$$:
+        return req

@@ -1,0 +1,4 @@
+# meta: {"CompletionsAtIndex": []}
+namespace app:
+    def check($$):
+        return Taint

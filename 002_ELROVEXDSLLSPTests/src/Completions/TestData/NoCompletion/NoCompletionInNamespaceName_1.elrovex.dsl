@@ -1,0 +1,4 @@
+# meta: {"CompletionsAtIndex": []}
+namespace ap$$p:
+    class Handler:
+        pass

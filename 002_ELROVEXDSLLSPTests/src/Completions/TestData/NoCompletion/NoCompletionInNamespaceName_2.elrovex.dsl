@@ -1,0 +1,4 @@
+# meta: {"CompletionsAtIndex": []}
+namespace app$$:
+    class Handler:
+        pass

@@ -1,0 +1,4 @@
+# meta: {"CompletionsAtIndex": []}
+namespace test\na$$me:
+    class Handler:
+        pass

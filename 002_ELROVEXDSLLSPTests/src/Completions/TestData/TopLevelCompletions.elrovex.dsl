@@ -1,0 +1,5 @@
+# meta: {"CompletionsAtIndex": ["add namespace...", "namespace"]}
+namespace app:
+    def check(src):
+        return src
+na$$
