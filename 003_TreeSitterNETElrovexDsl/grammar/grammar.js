@@ -144,11 +144,11 @@ module.exports = grammar({
 
     _filter_id: $ => field('filterId', $.identifier),
 
-    // prec() keeps these two rules as nodes holding their keyword, rather than turning them into
-    // bare tokens.
-    taint_expression: $ => prec(0, 'Taint'),
+    // Leaf nodes: the code action for an unnecessary `pass` expects the node at its offset to be
+    // the empty_declaration itself.
+    taint_expression: $ => 'Taint',
 
-    empty_declaration: $ => prec(0, 'pass'),
+    empty_declaration: $ => 'pass',
 
     identifier: $ => /[A-Za-z_][A-Za-z0-9_]*/,
   },

@@ -20,7 +20,6 @@ public class DslSemanticTokensHandler(IDocumentsStorageService documentsStorageS
         { Rules.DefName, SemanticTokenType.Keyword },
         { Rules.ReturnName, SemanticTokenType.Keyword },
         { Rules.DetectName, SemanticTokenType.Keyword },
-        { "pass", SemanticTokenType.Keyword },
         { Rules.FilterName, SemanticTokenType.Macro }
     };
 
@@ -79,6 +78,12 @@ public class DslSemanticTokensHandler(IDocumentsStorageService documentsStorageS
         public override Unit VisitTypeRef(Node node, TokensContext context)
         {
             Push(context, node, SemanticTokenType.Type);
+            return Unit.Value;
+        }
+
+        public override Unit VisitEmptyDecl(Node node, TokensContext context)
+        {
+            Push(context, node, SemanticTokenType.Keyword);
             return Unit.Value;
         }
 

@@ -1,0 +1,5 @@
+# meta: {}
+namespace a:
+    class C:
+        def f(x):
+            return x

@@ -1,0 +1,6 @@
+# meta: {}
+namespace a:
+    class C:
+        $$pass
+        def f(x):
+            return x

@@ -1,0 +1,5 @@
+# meta: {}
+namespace a:
+    $$pass
+    def f(x):
+        return x

@@ -1,0 +1,5 @@
+# meta: {}
+namespace a:
+    def f(x):
+        $$pass
+        return x

@@ -1,0 +1,4 @@
+# meta: {"ActionTitle": "Rename to '_'"}
+namespace a:
+    def f(int _, y):
+        return y

@@ -1,0 +1,4 @@
+# meta: {"ActionTitle": "Rename to '_'"}
+namespace a:
+    def f(int $$x, y):
+        return y

@@ -1,0 +1,4 @@
+# meta: {}
+namespace a:
+    cl$$ass C:
+        pass

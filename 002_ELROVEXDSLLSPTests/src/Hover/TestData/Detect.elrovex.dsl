@@ -1,0 +1,4 @@
+# meta: {}
+namespace a:
+    def f(x):
+        Det$$ect(x, XSS, HtmlText)

@@ -1,0 +1,4 @@
+# meta: {}
+namespace a:
+    def f(x):
+        return x.filter(File$$Name)

@@ -1,0 +1,3 @@
+# meta: {}
+name$$space a:
+    pass

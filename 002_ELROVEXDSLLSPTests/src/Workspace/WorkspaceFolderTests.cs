@@ -1,0 +1,53 @@
+using System.Collections.Concurrent;
+using ELROVEX.DSL.LSP.Tests.Abstract;
+using ELROVEX.DSL.LSP.Tests.Utils;
+using ELROVEX.DSL.LSP.Workspace;
+using OmniSharp.Extensions.LanguageServer.Client;
+using OmniSharp.Extensions.LanguageServer.Protocol;
+using OmniSharp.Extensions.LanguageServer.Protocol.Document;
+using OmniSharp.Extensions.LanguageServer.Protocol.Models;
+using Range = OmniSharp.Extensions.LanguageServer.Protocol.Models.Range;
+
+namespace ELROVEX.DSL.LSP.Tests.Workspace;
+
+/// <summary>
+/// Files in a workspace folder are checked at startup without being opened.
+/// </summary>
+public class WorkspaceFolderTests : AbstractElrovexLspTest
+{
+    private readonly string _folder = Directory.CreateTempSubdirectory("elrovex-ws-").FullName;
+    private readonly ConcurrentDictionary<DocumentUri, Container<Diagnostic>> _diagnostics = new();
+
+    protected override void ConfigureClient(LanguageClientOptions options)
+    {
+        // The client stand-in sends RootUri as the one workspace folder.
+        options.RootUri = DocumentUri.FromFileSystemPath(_folder);
+        options.WorkspaceFolders = true;
+        options.OnPublishDiagnostics(p => { _diagnostics[p.Uri] = p.Diagnostics; });
+    }
+
+    [Fact]
+    public async Task UnopenedFileIsChecked()
+    {
+        var path = Path.Combine(_folder, "unopened.elrovex.dsl");
+        await File.WriteAllTextAsync(path, "namespace a:\n    def f():\n        return y\n", TestContext.Current.CancellationToken);
+        var (_, server) = await InitializeAsync();
+        try
+        {
+            var uri = DocumentUri.FromFileSystemPath(path);
+            using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(3));
+            await FluentActions.Awaiting(() => DelayUtils.DelayUntilAsync(() => _diagnostics.ContainsKey(uri), timeout.Token))
+                .Should().NotThrowAsync("the unopened file should get diagnostics");
+
+            _diagnostics[uri].Select(d => (d.Code!.Value.String, d.Range))
+                .Should().Equal(("UnknownIdentifier", new Range(2, 15, 2, 16)));
+        }
+        finally
+        {
+            // Disposing the server leaves its file watcher running, so the watcher is stopped
+            // first and deleting the folder reaches no server.
+            (server.GetService(typeof(IWorkspaceWatcher)) as IDisposable)?.Dispose();
+            Directory.Delete(_folder, true);
+        }
+    }
+}
