@@ -30,6 +30,7 @@ public class CheckersFacade : ICheckerFacade
 
     private readonly ConcurrentDictionary<DocumentUri, List<Diagnostic>> _singleDocDiagnostics = new();
     private readonly ConcurrentDictionary<DocumentUri, List<Diagnostic>> _multiDocDiagnostics = new();
+    private readonly object _multiDocLock = new();
 
     public CheckersFacade(
         IDocumentsStorageService documentsStorageService,
@@ -133,8 +134,15 @@ public class CheckersFacade : ICheckerFacade
             _singleDocDiagnostics[documentUri] = singleDocDiags;
 
             // Cross-document checks use the generation token rather than the document token,
-            // because they cover every open document, not just the changed one.
-            await RunMultiDocumentCheckersAsync(docDescriptor.GenerationCancellationToken);
+            // because they cover every open document, not just the changed one. When a newer
+            // document cancels them, this document is still published with its own results.
+            try
+            {
+                await RunMultiDocumentCheckersAsync(docDescriptor.GenerationCancellationToken);
+            }
+            catch (OperationCanceledException)
+            {
+            }
 
             PublishDiagnosticsForDocument(documentUri);
 
@@ -149,64 +157,75 @@ public class CheckersFacade : ICheckerFacade
 
     private Task RunMultiDocumentCheckersAsync(CancellationToken cancellationToken)
     {
-        var allDocuments = _documentsStorageService.GetAllDocumentsDescriptions();
-
-        // Results are cleared and fully recomputed across all documents each run, so a
-        // redeclaration resolved in one file also disappears from the other.
-        _multiDocDiagnostics.Clear();
-
-        foreach (var multiDocChecker in _multipleDocCheckers)
+        // Runs for several documents overlap; one at a time, a stale run can neither clear nor
+        // overwrite the results of a newer one.
+        lock (_multiDocLock)
         {
             cancellationToken.ThrowIfCancellationRequested();
+            var allDocuments = _documentsStorageService.GetAllDocumentsDescriptions();
 
-            var diagsByDocument = multiDocChecker.CheckDocuments(allDocuments);
+            // Results are cleared and fully recomputed across all documents each run, so a
+            // redeclaration resolved in one file also disappears from the other.
+            _multiDocDiagnostics.Clear();
 
-            foreach (var (documentUri, diags) in diagsByDocument)
+            foreach (var multiDocChecker in _multipleDocCheckers)
             {
-                // Several multi-document checkers may report on the same URI; their lists are
-                // appended rather than replaced.
-                _multiDocDiagnostics.AddOrUpdate(
-                    documentUri,
-                    diags.ToList(),
-                    (_, existing) =>
-                    {
-                        existing.AddRange(diags);
-                        return existing;
-                    });
+                cancellationToken.ThrowIfCancellationRequested();
+
+                var diagsByDocument = multiDocChecker.CheckDocuments(allDocuments);
+
+                foreach (var (documentUri, diags) in diagsByDocument)
+                {
+                    // Several multi-document checkers may report on the same URI; their lists are
+                    // appended rather than replaced.
+                    _multiDocDiagnostics.AddOrUpdate(
+                        documentUri,
+                        diags.ToList(),
+                        (_, existing) =>
+                        {
+                            existing.AddRange(diags);
+                            return existing;
+                        });
+                }
             }
-        }
 
-        foreach (var documentUri in _multiDocDiagnostics.Keys)
-        {
-            PublishDiagnosticsForDocument(documentUri);
-        }
+            // A document whose own checks have not finished yet publishes itself once they have.
+            foreach (var documentUri in _multiDocDiagnostics.Keys.Where(_singleDocDiagnostics.ContainsKey))
+            {
+                PublishDiagnosticsForDocument(documentUri);
+            }
 
-        return Task.CompletedTask;
+            return Task.CompletedTask;
+        }
     }
 
     private void PublishDiagnosticsForDocument(DocumentUri documentUri)
     {
         try
         {
-            var docDescriptor = _documentsStorageService.GetDocumentDescriptor(documentUri);
-            var allDiags = new List<Diagnostic>();
-
-            if (_singleDocDiagnostics.TryGetValue(documentUri, out var singleDocDiags))
+            // Reads the results under the same lock, never in the middle of a cross-document run.
+            lock (_multiDocLock)
             {
-                allDiags.AddRange(singleDocDiags);
+                var docDescriptor = _documentsStorageService.GetDocumentDescriptor(documentUri);
+                var allDiags = new List<Diagnostic>();
+
+                if (_singleDocDiagnostics.TryGetValue(documentUri, out var singleDocDiags))
+                {
+                    allDiags.AddRange(singleDocDiags);
+                }
+
+                if (_multiDocDiagnostics.TryGetValue(documentUri, out var multiDocDiags))
+                {
+                    allDiags.AddRange(multiDocDiags);
+                }
+
+                _languageServerFacade.TextDocument.PublishDiagnostics(new PublishDiagnosticsParams
+                {
+                    Uri = documentUri,
+                    Diagnostics = new Container<Diagnostic>(allDiags),
+                    Version = docDescriptor.Version
+                });
             }
-
-            if (_multiDocDiagnostics.TryGetValue(documentUri, out var multiDocDiags))
-            {
-                allDiags.AddRange(multiDocDiags);
-            }
-
-            _languageServerFacade.TextDocument.PublishDiagnostics(new PublishDiagnosticsParams
-            {
-                Uri = documentUri,
-                Diagnostics = new Container<Diagnostic>(allDiags),
-                Version = docDescriptor.Version
-            });
         }
         catch (OperationCanceledException)
         {

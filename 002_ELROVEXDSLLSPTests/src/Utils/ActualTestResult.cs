@@ -42,8 +42,9 @@ public class ActualTestResult
             while (currColIdx < currLine.Length)
             {
                 // Closers are written before openers at the same column, so a range ending where
-                // another starts renders as "|}{|b:".
-                var markersEndsHere = endingMarkers.Where(marker => marker.EndCol == currColIdx).ToList();
+                // another starts renders as "|}{|b:"; an empty range is closed right after its
+                // opener, as "{|b:|}".
+                var markersEndsHere = endingMarkers.Where(marker => marker.EndCol == currColIdx && !startingMarkers.Contains(marker)).ToList();
                 // Markers are removed once emitted so the end-of-line pass below writes only those
                 // whose column lies at or beyond the line length.
                 endingMarkers.RemoveAll(m => markersEndsHere.Contains(m));
@@ -57,6 +58,7 @@ public class ActualTestResult
                 foreach (var marker in markersStartHere)
                 {
                       result.Append($"{{|{marker.Name}:");  
+                      if (marker.EndLine == currLineIdx && marker.EndCol == currColIdx && endingMarkers.Remove(marker)) result.Append("|}");
                 }
                 
                 result.Append(currLine[currColIdx]);

@@ -27,20 +27,25 @@ public class WorkspaceFolderTests : AbstractElrovexLspTest
     }
 
     [Fact]
-    public async Task UnopenedFileIsChecked()
+    public async Task UnopenedFilesAreChecked()
     {
-        var path = Path.Combine(_folder, "unopened.elrovex.dsl");
-        await File.WriteAllTextAsync(path, "namespace a:\n    def f():\n        return y\n", TestContext.Current.CancellationToken);
+        // Every file under the folder is loaded and checked, not only the first one.
+        var first = Path.Combine(_folder, "first.elrovex.dsl");
+        var second = Path.Combine(_folder, "second.elrovex.dsl");
+        await File.WriteAllTextAsync(first, "namespace a:\n    def f():\n        return y\n", TestContext.Current.CancellationToken);
+        await File.WriteAllTextAsync(second, "namespace b:\n    def g(x):\n        pass\n", TestContext.Current.CancellationToken);
         var (_, server) = await InitializeAsync();
         try
         {
-            var uri = DocumentUri.FromFileSystemPath(path);
+            var firstUri = DocumentUri.FromFileSystemPath(first);
+            var secondUri = DocumentUri.FromFileSystemPath(second);
             using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(3));
-            await FluentActions.Awaiting(() => DelayUtils.DelayUntilAsync(() => _diagnostics.ContainsKey(uri), timeout.Token))
-                .Should().NotThrowAsync("the unopened file should get diagnostics");
+            await FluentActions.Awaiting(() => DelayUtils.DelayUntilAsync(() => _diagnostics.ContainsKey(firstUri) && _diagnostics.ContainsKey(secondUri), timeout.Token))
+                .Should().NotThrowAsync("the unopened files should get diagnostics");
 
-            _diagnostics[uri].Select(d => (d.Code!.Value.String, d.Range))
+            _diagnostics[firstUri].Select(d => (d.Code!.Value.String, d.Range))
                 .Should().Equal(("UnknownIdentifier", new Range(2, 15, 2, 16)));
+            _diagnostics[secondUri].Select(d => d.Code!.Value.String).Should().Equal("UnusedParameter");
         }
         finally
         {

@@ -1,0 +1,6 @@
+# meta: {}
+namespace a:
+    def {|error_FunctionRedeclaration:f|}(x):
+        return x
+    class {|error_ClassRedeclaration:C|}:
+        pass

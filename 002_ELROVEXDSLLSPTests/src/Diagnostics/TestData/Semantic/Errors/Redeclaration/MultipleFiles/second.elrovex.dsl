@@ -1,0 +1,4 @@
+# meta: {}
+namespace a:
+    def {|error_FunctionRedeclaration:f|}(y):
+        return y

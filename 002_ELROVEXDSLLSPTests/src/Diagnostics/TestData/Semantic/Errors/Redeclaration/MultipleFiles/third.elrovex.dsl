@@ -1,0 +1,7 @@
+# meta: {}
+namespace a:
+    class {|error_ClassRedeclaration:C|}:
+        pass
+namespace b:
+    def f(x):
+        return x

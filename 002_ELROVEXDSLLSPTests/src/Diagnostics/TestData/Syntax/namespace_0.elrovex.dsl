@@ -1,0 +1,4 @@
+# meta: {}
+namespace{|error_SyntaxGeneral:|}:{|error_SyntaxNamespaceNameExpected:|}
+    def f():
+        pass

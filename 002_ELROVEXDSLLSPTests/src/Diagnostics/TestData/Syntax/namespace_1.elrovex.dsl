@@ -1,0 +1,4 @@
+# meta: {}
+namespace a{|error_SyntaxSemicolonExpected:{|error_SyntaxGeneral:|}|}
+    def f():
+        pass

@@ -1,0 +1,2 @@
+# meta: {}
+namespace a:{|error_SyntaxBodyExpected:|}

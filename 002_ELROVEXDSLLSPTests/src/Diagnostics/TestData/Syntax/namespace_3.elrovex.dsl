@@ -1,0 +1,5 @@
+# meta: {}
+{|error_SyntaxGeneral:namespace|}
+namespace b:
+    def f():
+        pass

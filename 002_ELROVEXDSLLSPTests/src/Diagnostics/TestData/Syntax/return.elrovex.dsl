@@ -1,0 +1,6 @@
+# meta: {}
+namespace a:
+    def f(x):
+        Detect(x, XSS, Url){|error_SyntaxNewlineExpected: |}return x
+    def g(x):
+        return x{|error_SyntaxGeneral:,|}
