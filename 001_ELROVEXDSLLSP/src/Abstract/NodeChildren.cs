@@ -19,7 +19,7 @@ public static class NodeChildren
     /// </summary>
     public const string NamespaceName = "name";
     public const string NamespaceBody = "body";
-    public const int NamespaceSeimcolon = 3;
+    public const int NamespaceSeimcolon = 2;
 
     //class_declaration: $ => prec.dynamic(1,seq(
     //    optional(seq(
@@ -46,7 +46,7 @@ public static class NodeChildren
     public const string ClassDeclBases = "bases";
     public const string ClassDeclBody = "body";
     public const int ClassWithBasesColon = 4;
-    public const int ClassWithoutBasesColon = 3;
+    public const int ClassWithoutBasesColon = 2;
 
     //bases: $ => seq(
     //    $.base_class,
@@ -87,9 +87,9 @@ public static class NodeChildren
     public const string FunctionParameters = "parameters";
     public const string FunctionBody = "body";
     /// <summary>
-    /// Counted with tokens: 'def' 0, type 1, name 2, '(' 3, parameters 4, ')' 5, ':' 6.
+    /// Counted with tokens: 'def' 0, type 1, name 2, '(' 3, parameters 4 (ending with ')'), ':' 5.
     /// </summary>
-    public const int FunctionWithTypeSemicolon = 6;
+    public const int FunctionWithTypeSemicolon = 5;
     public const int FunctionWithoutTypeSemicolon = 4;
 
     //parameters: $ => seq(

@@ -32,9 +32,13 @@ public class DslSemanticTokensHandler(IDocumentsStorageService documentsStorageS
             Range = false
         };
 
+    /// <summary>
+    /// The legend is always the default one, also for clients that did not declare the capability
+    /// (then no registration options are made).
+    /// </summary>
     protected override Task<SemanticTokensDocument> GetSemanticTokensDocument(
         ITextDocumentIdentifierParams @params, CancellationToken cancellationToken) =>
-        Task.FromResult(new SemanticTokensDocument(RegistrationOptions.Legend));
+        Task.FromResult(new SemanticTokensDocument(new SemanticTokensLegend()));
 
     protected override Task Tokenize(SemanticTokensBuilder builder, ITextDocumentIdentifierParams identifier,
         CancellationToken cancellationToken)
