@@ -4,9 +4,10 @@
  * Blocks follow indentation, as in Python: the external scanner (src/scanner.c) turns line breaks
  * into the hidden tokens `_newline`, `_indent` and `_dedent`, and also reads `#` comments, so that
  * blank and comment lines never count for indentation. A header's `_indent` stays outside the
- * body node, so `block` and `declarations_block` span exactly their statements. `_newline` is
- * accepted anywhere between statements but never required: two statements on one row parse, and
- * MissingNewlineChecker reports them.
+ * body node, so `block` and `declarations_block` start at their first statement; they end after
+ * the line break of their last line and the blank lines after it that are indented as deep.
+ * `_newline` is accepted anywhere between statements but never required: two statements on one
+ * row parse, and MissingNewlineChecker reports them.
  *
  * The C# side reads the tree by node type, field name and child index (see
  * 001_ELROVEXDSLLSP/src/Abstract/NodeChildren.cs and the checkers), so the child order of the rules

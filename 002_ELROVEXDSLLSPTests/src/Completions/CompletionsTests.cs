@@ -33,6 +33,7 @@ public class CompletionsTests : AbstractElrovexLspTest
     [InlineData("FunctionFilterArgsGrammarCompletions.elrovex.dsl")]
     [InlineData("FunctionReturnCompletions.elrovex.dsl")]
     [InlineData("FunctionMultipleReturnCompletions.elrovex.dsl")]
+    [InlineData("FunctionLastLineReturnCompletions.elrovex.dsl")]
     [InlineData("FunctionReturnWithTypesCompletions.elrovex.dsl")]
     [InlineData("NamespaceCompletions.elrovex.dsl")]
     [InlineData("TopLevelCompletions.elrovex.dsl")]

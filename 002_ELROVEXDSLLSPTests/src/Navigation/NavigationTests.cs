@@ -13,7 +13,7 @@ public class NavigationTests : AbstractElrovexLspTest
     [Fact]
     public async Task DefinitionOfParameterUseIsItsDeclaration()
     {
-        var content = TestContent.Parse("namespace a:\n    def f(x, [|y|]):\n        Detect(x, XSS, HtmlText)\n        return $$y\n");
+        var content = TestContent.Parse("namespace a:\n    def f(x, [|y|]):\n        Detect(x, XSS, HtmlText)\n        return y$$\n    def g(z):\n        return z\n");
         var (client, _) = await InitializeAsync();
         OpenAllFiles(client, new() { [DocumentUri] = content });
 

@@ -74,9 +74,9 @@ public class DslFindReferencesHandler : ReferencesHandlerBase
     private static Node? FindNodeAtPosition(Node root, uint offset)
     {
         var node = root.DescendantForOffsetRange(offset, offset);
-        // Getting the root back means no smaller node covers the offset, so the left-neighbour
-        // lookup is tried instead.
-        if (node != null && node != root) return node;
+        // Anything but an identifier at the offset (the root, or the block whose line break
+        // follows the identifier) is a miss, so the left-neighbour lookup is tried instead.
+        if (node != null && node.Type() == "identifier") return node;
 
         if (offset > 0)
             node = root.DescendantForOffsetRange(offset - 1, offset - 1);

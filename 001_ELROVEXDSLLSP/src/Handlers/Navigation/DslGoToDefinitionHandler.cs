@@ -92,7 +92,7 @@ public class DslGoToDefinitionHandler : DefinitionHandlerBase
         var node = root.DescendantForOffsetRange(offset, offset);
         // The left-neighbour fallback is the same as in the references handler: a cursor right
         // after an identifier still resolves to that identifier.
-        if (node != null && node != root) return node;
+        if (node != null && node.Type() == "identifier") return node;
 
         // Если не нашли, пробуем найти узел немного левее курсора
         if (offset > 0)

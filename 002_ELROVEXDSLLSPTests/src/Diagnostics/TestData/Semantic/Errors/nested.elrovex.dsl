@@ -2,7 +2,8 @@
 namespace a:
     class C:
         {|error_NestedClassDeclaration:class D:
-            pass|}
-    def f():
+            pass
+|}    def f():
         {|error_NestedFunctionDeclaration:def g():
-            pass|}
+            pass
+|}
