@@ -44,7 +44,7 @@ typedef struct {
   /* Indentation of each open block; indents[0] is the top level (0). */
   uint16_t indents[MAX_DEPTH];
   uint16_t depth;
-  /* Set by an empty INDENT/NEWLINE whose line break is followed by a comment line. */
+  /* Set by an INDENT/NEWLINE whose line break is followed by a comment line. */
   bool comment_next;
   /* Set by a NEWLINE or DEDENT that ends blocks: the next call starts at the start of a line. */
   bool line_start;
