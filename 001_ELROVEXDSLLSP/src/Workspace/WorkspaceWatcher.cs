@@ -12,7 +12,7 @@ namespace ELROVEX.DSL.LSP.Workspace;
 
 /// <summary>
 /// Loads every *.elrovex.dsl file in the workspace folders and keeps storage in step with creations,
-/// deletions and renames.
+/// writes, deletions and renames.
 /// </summary>
 public class WorkspaceWatcher : IWorkspaceWatcher, IDisposable
 {
@@ -20,7 +20,7 @@ public class WorkspaceWatcher : IWorkspaceWatcher, IDisposable
     private readonly List<FileSystemWatcher> _watchers;
     /// <summary>
     /// Paths are compared case-insensitively so one file is never tracked twice under different
-    /// casing.
+    /// casing. Watcher events arrive on pool threads, so every access holds a lock on the set.
     /// </summary>
     private readonly HashSet<string> _knownFiles;
     private ILanguageServerFacade? _server;
@@ -49,10 +49,11 @@ public class WorkspaceWatcher : IWorkspaceWatcher, IDisposable
                 {
                     Filter = "*.elrovex.dsl",
                     IncludeSubdirectories = true,
-                    NotifyFilter = NotifyFilters.FileName
+                    NotifyFilter = NotifyFilters.FileName | NotifyFilters.LastWrite
                 };
 
                 watcher.Created += OnFileCreated;
+                watcher.Changed += OnFileChanged;
                 watcher.Deleted += OnFileDeleted;
                 watcher.Renamed += OnFileRenamed;
 
@@ -71,7 +72,7 @@ public class WorkspaceWatcher : IWorkspaceWatcher, IDisposable
             {
                 // The path is recorded before reading, so a file that fails to load is still
                 // treated as known.
-                _knownFiles.Add(filePath); // Track discovered file
+                lock (_knownFiles) _knownFiles.Add(filePath); // Track discovered file
                 var uri = DocumentUri.FromFileSystemPath(filePath);
                 var content = File.ReadAllText(filePath);
                 _documentsStorage.UpdateDoc(uri, content, version: 0);
@@ -86,7 +87,9 @@ public class WorkspaceWatcher : IWorkspaceWatcher, IDisposable
     private void OnFileCreated(object sender, FileSystemEventArgs e)
     {
         // A file already known, for example from the scan, is not loaded a second time.
-        if (_knownFiles.Add(e.FullPath)) // Only process if not already known
+        bool added;
+        lock (_knownFiles) added = _knownFiles.Add(e.FullPath);
+        if (added) // Only process if not already known
         {
             // Watcher events run on a thread-pool thread; the read is moved off it so events are
             // not held up.
@@ -107,10 +110,19 @@ public class WorkspaceWatcher : IWorkspaceWatcher, IDisposable
         }
     }
 
+    private void OnFileChanged(object sender, FileSystemEventArgs e)
+    {
+        // A file written after its creation event, for example one created empty, is read again.
+        lock (_knownFiles) _knownFiles.Remove(e.FullPath);
+        OnFileCreated(sender, e);
+    }
+
     private void OnFileDeleted(object sender, FileSystemEventArgs e)
     {
         // Unknown paths are ignored, so files never loaded are never removed from storage.
-        if (_knownFiles.Remove(e.FullPath))
+        bool removed;
+        lock (_knownFiles) removed = _knownFiles.Remove(e.FullPath);
+        if (removed)
         {
             var uri = DocumentUri.FromFileSystemPath(e.FullPath);
             _documentsStorage.RemoveDoc(uri);
@@ -124,14 +136,14 @@ public class WorkspaceWatcher : IWorkspaceWatcher, IDisposable
         // matches the extension.
         if (e.OldFullPath.EndsWith(".elrovex.dsl", StringComparison.OrdinalIgnoreCase))
         {
-            _knownFiles.Remove(e.OldFullPath);
+            lock (_knownFiles) _knownFiles.Remove(e.OldFullPath);
             var oldUri = DocumentUri.FromFileSystemPath(e.OldFullPath);
             _documentsStorage.RemoveDoc(oldUri);
         }
 
         if (e.FullPath.EndsWith(".elrovex.dsl", StringComparison.OrdinalIgnoreCase))
         {
-            _knownFiles.Add(e.FullPath);
+            lock (_knownFiles) _knownFiles.Add(e.FullPath);
             Task.Run(() =>
             {
                 try
@@ -159,6 +171,6 @@ public class WorkspaceWatcher : IWorkspaceWatcher, IDisposable
             watcher.Dispose();
         }
         _watchers.Clear();
-        _knownFiles.Clear();
+        lock (_knownFiles) _knownFiles.Clear();
     }
 }

@@ -46,6 +46,16 @@ public class WorkspaceFolderTests : AbstractElrovexLspTest
             _diagnostics[firstUri].Select(d => (d.Code!.Value.String, d.Range))
                 .Should().Equal(("UnknownIdentifier", new Range(2, 15, 2, 16)));
             _diagnostics[secondUri].Select(d => d.Code!.Value.String).Should().Equal("UnusedParameter");
+
+            // A file created empty and written afterwards is checked with what was written.
+            var third = Path.Combine(_folder, "third.elrovex.dsl");
+            var thirdUri = DocumentUri.FromFileSystemPath(third);
+            using var written = new CancellationTokenSource(TimeSpan.FromSeconds(3));
+            await File.WriteAllTextAsync(third, "", TestContext.Current.CancellationToken);
+            await DelayUtils.DelayUntilAsync(() => _diagnostics.ContainsKey(thirdUri), written.Token);
+            await File.WriteAllTextAsync(third, "namespace c:\n    def h(z):\n        pass\n", TestContext.Current.CancellationToken);
+            await FluentActions.Awaiting(() => DelayUtils.DelayUntilAsync(() => _diagnostics[thirdUri].Any(), written.Token))
+                .Should().NotThrowAsync("the written content should be checked");
         }
         finally
         {
