@@ -112,6 +112,9 @@ public abstract class BaseDslVisitor<TContext> : AbstractDslVisitor<Unit, TConte
             case "bases":
                 VisitClassBase(node, context);
                 break;
+            case "base_class":
+                VisitBaseClass(node, context);
+                break;
             case "function_declaration":
                 VisitFunctionDecl(node, context);
                 break;

@@ -70,9 +70,10 @@ public abstract class AbstractVisitorChecker<TContext> : BaseDslVisitor<TContext
     }
 
     /// <summary>
-    /// Builds a one-character range that starts one column past the node's end point, for a token
-    /// expected to follow. For an end at (2, 10) it gives (2, 11)-(2, 12). The row stays the same,
-    /// so the column can point past the end of the line.
+    /// Builds a one-character range that starts at the node's end point, which is exclusive, so it
+    /// covers the character right after the node, where a token is expected to follow. For an end
+    /// at (2, 10) it gives (2, 10)-(2, 11). The row stays the same, so the column can point past the
+    /// end of the line.
     /// </summary>
     protected static Range GetNextCharRangeAfter(Node node)
     {
@@ -81,8 +82,8 @@ public abstract class AbstractVisitorChecker<TContext> : BaseDslVisitor<TContext
         var column = (int)endPoint.Column;
         return new Range
         {
-            Start = (row, column + 1),
-            End = (row, column + 2)
+            Start = (row, column),
+            End = (row, column + 1)
         };
     }
 }

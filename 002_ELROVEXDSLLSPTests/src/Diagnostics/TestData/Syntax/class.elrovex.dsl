@@ -4,7 +4,9 @@ namespace a:
         pass
     class D(B){|error_SyntaxSemicolonExpected:{|error_SyntaxGeneral:|}|}
         pass
-    class{|error_SyntaxGeneral:|} {|error_SyntaxClassNameExpected::|}
+    class{|error_SyntaxClassNameExpected:{|error_SyntaxGeneral:|} |}:
         pass
-    class E(B{|error_SyntaxGeneral:|}:{|error_SyntaxCloseParenExpected:|}
+    class E(B{|error_SyntaxCloseParenExpected:{|error_SyntaxGeneral:|}:|}
+        pass
+    class F(a{|error_SyntaxGeneral:.|}.b):
         pass

@@ -3,6 +3,6 @@ namespace a:
     def f(x):
         return x.filter(Url{|error_SyntaxCloseParenExpected:{|error_SyntaxGeneral:|}|}
     def g(x):
-        return x.filter({|error_SyntaxGeneral:|}){|error_SyntaxFilterPvoGrammarExpected:|}
+        return x.filter({|error_SyntaxFilterPvoGrammarExpected:{|error_SyntaxGeneral:|})|}
     def h(x):
-        return x.{|error_SyntaxGeneral:|}({|error_SyntaxFilterExpected:U|}rl)
+        return x.{|error_SyntaxFilterExpected:{|error_SyntaxGeneral:|}(|}Url)

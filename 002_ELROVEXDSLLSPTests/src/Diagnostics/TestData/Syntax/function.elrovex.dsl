@@ -1,10 +1,10 @@
 # meta: {}
 namespace a:
-    def f:{|error_SyntaxFuncParamsExpected:|}
+    def f{|error_SyntaxFuncParamsExpected::|}
         pass
     def int g(x){|error_SyntaxSemicolonExpected:{|error_SyntaxGeneral:|}|}
         return x
-    def{|error_SyntaxGeneral:|} {|error_SyntaxFuncNameExpected:(|}x):
+    def{|error_SyntaxFuncNameExpected:{|error_SyntaxGeneral:|} |}(x):
         Detect(x, XSS, Url)
-    def h(y{|error_SyntaxGeneral:|}:{|error_SyntaxCloseParenExpected:|}
+    def h(y{|error_SyntaxCloseParenExpected:{|error_SyntaxGeneral:|}:|}
         Detect(y, XSS, Url)

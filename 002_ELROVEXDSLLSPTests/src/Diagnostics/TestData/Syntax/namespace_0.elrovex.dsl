@@ -1,4 +1,4 @@
 # meta: {}
-namespace{|error_SyntaxGeneral:|}:{|error_SyntaxNamespaceNameExpected:|}
+namespace{|error_SyntaxNamespaceNameExpected:{|error_SyntaxGeneral:|}:|}
     def f():
         pass
