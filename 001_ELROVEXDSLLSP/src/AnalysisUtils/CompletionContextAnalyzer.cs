@@ -11,7 +11,7 @@ public static class CompletionContextAnalyzer
     /// more specific ".filter(" pattern must stay ahead of the member-access pattern.
     /// </summary>
     private static readonly List<(Regex Pattern, Func<Match, CompletionKind> Result)> ReturnPatterns = [
-        (new Regex(@"return\s+\w+\.filter\((\w*)"), _ => CompletionKind.GrammarPvoUnionVulnerabilityType),
+        (new Regex(@"return\s+\w+\.filter\((\w*)$"), _ => CompletionKind.GrammarPvoUnionVulnerabilityType),
         (new Regex(@"return\s+\w+\.(\w*)$"), m => string.IsNullOrEmpty(m.Groups[1].Value) || "filter".StartsWith(m.Groups[1].Value, StringComparison.OrdinalIgnoreCase) 
                                 ? CompletionKind.Filter : CompletionKind.NoCompletionNeeded)
     ];

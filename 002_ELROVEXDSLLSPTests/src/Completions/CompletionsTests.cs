@@ -36,6 +36,7 @@ public class CompletionsTests : AbstractElrovexLspTest
     [InlineData("FunctionLastLineReturnCompletions.elrovex.dsl")]
     [InlineData("FunctionReturnWithTypesCompletions.elrovex.dsl")]
     [InlineData("NamespaceCompletions.elrovex.dsl")]
+    [InlineData("EmptyNamespaceCompletions.elrovex.dsl")]
     [InlineData("TopLevelCompletions.elrovex.dsl")]
     // detection stage data
     [InlineData("FunctionDetectGrammarCompletions.elrovex.dsl")]

@@ -41,7 +41,7 @@ public class CompletionProvider : ICompletionProvider
     {
         var documentDescriptor = _documentsStorageService.GetDocumentDescriptor(uri);
         // Completion is abandoned if either the request or the document's own token is cancelled.
-        var linkedCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, documentDescriptor.CancellationToken);
+        using var linkedCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, documentDescriptor.CancellationToken);
         var linked = linkedCts.Token;
         var tree = documentDescriptor.CstTree;
 

@@ -26,7 +26,7 @@ public class SemanticDocumentationProvider(
 
         // Linked so the lookup also stops when the document is replaced by a newer version, not
         // only when the request is cancelled.
-        var unitedCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(
+        using var unitedCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(
             cancellationToken, documentDescriptor.CancellationToken);
 
         var descriptor = GetDocumentationName(node, documentDescriptor.Code, unitedCancellationTokenSource.Token);

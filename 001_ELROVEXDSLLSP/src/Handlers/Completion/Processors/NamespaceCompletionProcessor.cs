@@ -36,7 +36,7 @@ public class NamespaceCompletionProcessor : ICompletionDescriptorProcessor
             {
                 InsertTextFormat = InsertTextFormat.Snippet,
                 Label = "add class with base classes...",
-                InsertText = "class ${1:Name}(${2:<base-classes>}):\n   ${0:pass}",
+                InsertText = "class ${1:Name}(${2:<base-classes>}):\n    ${0:pass}",
                 Kind = CompletionItemKind.Snippet
             },
             new CompletionItem
