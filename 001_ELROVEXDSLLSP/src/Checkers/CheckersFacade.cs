@@ -21,7 +21,7 @@ public class CheckersFacade : ICheckerFacade
     private readonly IResourcesProvider _resourcesProvider;
     private readonly IServerSettingsService _settingsService;
 
-    private readonly List<IChecker> _docCheckers = [];
+    private List<IChecker> _docCheckers = [];
 
     private readonly List<IMultipleDocumentsChecker> _multipleDocCheckers =
     [
@@ -54,12 +54,11 @@ public class CheckersFacade : ICheckerFacade
 
     /// <summary>
     /// Rebuilds the checker list from current settings; optional warnings are added only when
-    /// enabled, then every document already checked is rechecked so the new set takes effect.
+    /// enabled, then every document already checked is rechecked so the new set takes effect. The
+    /// new list replaces the old one, so a check still iterating the old list is not disturbed.
     /// </summary>
     public void ConfigureCheckers()
     {
-        _docCheckers.Clear();
-
         var checkers = new List<IChecker>
         {
             new SyntaxErrorsChecker(),
@@ -81,7 +80,7 @@ public class CheckersFacade : ICheckerFacade
             checkers.Add(new UnusedParametersChecker());
         }
 
-        _docCheckers.AddRange(checkers);
+        _docCheckers = checkers;
 
         foreach (var documentUri in _singleDocDiagnostics.Keys.ToList())
         {
@@ -108,6 +107,9 @@ public class CheckersFacade : ICheckerFacade
             Uri = documentUri,
             Diagnostics = new Container<Diagnostic>()
         });
+
+        // The other documents may have lost a redeclaration that pointed at the removed one.
+        _ = Task.Run(() => RunMultiDocumentCheckersAsync(CancellationToken.None));
     }
 
     private async Task RunCheckersAsync(DocumentUri documentUri)

@@ -71,11 +71,12 @@ public class RedeclarationsChecker : AbstractMultipleDocumentsVisitorChecker<Red
         classDecls.Add(declDescriptor);
         globalContext.KnownClassesDeclarations[classDescriptor] = classDecls;
         // CurrentClass is set only while visiting the class body, so methods get keyed under their
-        // class. It is reset to null afterwards rather than restored, which suits the one level of
-        // nesting the nesting checker allows.
+        // class. The enclosing class is restored afterwards, so methods after a nested class stay
+        // keyed under the outer one.
+        var outerClass = context.CurrentClass;
         context.CurrentClass = className;
         base.VisitClassDeclStmnt(node, context);
-        context.CurrentClass = null;
+        context.CurrentClass = outerClass;
         return Unit.Value;
     }
 
