@@ -8,8 +8,7 @@ namespace TreeSitter.NET.ElrovexDsl;
 internal class TreeSitterNode : INode, IEquatable<TreeSitterNode>
 {
     /// <summary>
-    /// Static and never cleared, so wrappers and their source text stay alive after the tree that
-    /// produced them is disposed.
+    /// Static, so a tree's wrappers are released from it when the tree is disposed.
     /// </summary>
     private static readonly ConcurrentDictionary<Node, TreeSitterNode> nodes = new ConcurrentDictionary<Node, TreeSitterNode>();
 
@@ -18,6 +17,15 @@ internal class TreeSitterNode : INode, IEquatable<TreeSitterNode>
         // GetOrAdd may run the factory more than once under contention, but only one wrapper is
         // stored and returned for each node.
         return nodes.GetOrAdd(node, key => new TreeSitterNode(key, sourceText));
+    }
+
+    /// <summary>
+    /// Drops this wrapper and every wrapper below it from the cache.
+    /// </summary>
+    internal void Release()
+    {
+        nodes.TryRemove(node, out _);
+        foreach (var child in children) ((TreeSitterNode)child).Release();
     }
 
     private readonly Node node;

@@ -11,6 +11,10 @@ internal class TreeSitterTree : ITree
         Root = TreeSitterNode.GetOrCreate(tree.RootNode(), source);
     }
     private readonly Tree tree;
-    public void Dispose() => tree.Dispose();
+    public void Dispose()
+    {
+        ((TreeSitterNode)Root).Release();
+        tree.Dispose();
+    }
     public INode Root { get; }
 }

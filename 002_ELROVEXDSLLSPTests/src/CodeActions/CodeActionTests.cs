@@ -176,7 +176,7 @@ public class CodeActionTests : AbstractElrovexLspTest
         
         for (int i = 0; i < startLine; i++)
         {
-            result.AppendLine(lines[i]);
+            result.Append(lines[i]).Append('\n');
         }
         
         if (startLine < lines.Length)
@@ -196,10 +196,10 @@ public class CodeActionTests : AbstractElrovexLspTest
         }
         
         // Each remaining line gets its line break before it, so no extra break is added after the
-        // last line.
+        // last line. Lines were split on '\n', so '\n' joins them again, whatever the platform.
         for (int i = endLine + 1; i < lines.Length; i++)
         {
-            result.AppendLine();
+            result.Append('\n');
             result.Append(lines[i]);
         }
         

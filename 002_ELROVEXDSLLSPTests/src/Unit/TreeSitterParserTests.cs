@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using TreeSitter.NET.ElrovexDsl;
 
 namespace ELROVEX.DSL.LSP.Tests.Unit;
@@ -22,5 +23,28 @@ public class TreeSitterParserTests
         namespaceNode.ChildByFieldName("name")!.Text.Should().Be("a\\b");
         namespaceNode.ChildByFieldName("body")!.Type.Should().Be("declarations_block");
         broken.Root.HasError.Should().BeTrue();
+    }
+
+    [Fact]
+    public void Dispose_ParsedTree_NodesNoLongerKept()
+    {
+        // Given
+        using var parser = new TreeSitterParser(JSADSL.CreateLanguage());
+
+        // When
+        var root = ParseAndDispose(parser);
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        GC.Collect();
+
+        // Then
+        root.IsAlive.Should().BeFalse("a disposed tree's nodes should not stay cached");
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static WeakReference ParseAndDispose(TreeSitterParser parser)
+    {
+        using var tree = parser.ParseString("namespace a:\n    def f(x):\n        return x\n");
+        return new WeakReference(tree.Root);
     }
 }
