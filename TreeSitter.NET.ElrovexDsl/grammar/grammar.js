@@ -10,7 +10,7 @@
  * row parse, and MissingNewlineChecker reports them.
  *
  * The C# side reads the tree by node type, field name and child index (see
- * 001_ELROVEXDSLLSP/src/Abstract/NodeChildren.cs and the checkers), so the child order of the rules
+ * ELROVEX.DSL.LSP/Abstract/NodeChildren.cs and the checkers), so the child order of the rules
  * below is part of the contract. Error recovery is shaped for SyntaxErrorsChecker:
  * - Tree-sitter inserts a single MISSING token only where the token that follows then completes a
  *   rule. Hence the hidden `_..._header`, `_..._name`, `_detect_open`, `_filter_keyword` and
