@@ -34,7 +34,7 @@ public abstract class AbstractDslVisitor<TResult, TContext>
     public abstract TResult VisitParameters(Node node, TContext context);
     public abstract TResult VisitParameter(Node node, TContext context);
     public abstract TResult VisitTypedParameter(Node node, TContext context);
-    public abstract TResult VisitUnypedParameter(Node node, TContext context);
+    public abstract TResult VisitUntypedParameter(Node node, TContext context);
     public abstract TResult VisitFuncBody(Node node, TContext context);
     public abstract TResult VisitTypeRef(Node node, TContext context);
     public abstract TResult VisitExpression(Node node, TContext context);
@@ -128,7 +128,7 @@ public abstract class BaseDslVisitor<TContext> : AbstractDslVisitor<Unit, TConte
                 VisitTypedParameter(node, context);
                 break;
             case "untyped_parameter":
-                VisitUnypedParameter(node, context);
+                VisitUntypedParameter(node, context);
                 break;
             // "block" nodes share the declarations-block handler.
             case "block":
@@ -257,7 +257,7 @@ public abstract class BaseDslVisitor<TContext> : AbstractDslVisitor<Unit, TConte
         return Unit.Value;
     }
 
-    public override Unit VisitUnypedParameter(Node node, TContext context)
+    public override Unit VisitUntypedParameter(Node node, TContext context)
     {
         VisitChildren(node, context);
         return Unit.Value;

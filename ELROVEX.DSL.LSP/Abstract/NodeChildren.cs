@@ -19,7 +19,7 @@ public static class NodeChildren
     /// </summary>
     public const string NamespaceName = "name";
     public const string NamespaceBody = "body";
-    public const int NamespaceSeimcolon = 2;
+    public const int NamespaceColon = 2;
 
     //class_declaration: $ => prec.dynamic(1,seq(
     //    optional(seq(
@@ -89,8 +89,8 @@ public static class NodeChildren
     /// <summary>
     /// Counted with tokens: 'def' 0, type 1, name 2, '(' 3, parameters 4 (ending with ')'), ':' 5.
     /// </summary>
-    public const int FunctionWithTypeSemicolon = 5;
-    public const int FunctionWithoutTypeSemicolon = 4;
+    public const int FunctionWithTypeColon = 5;
+    public const int FunctionWithoutTypeColon = 4;
 
     //parameters: $ => seq(
     //    $.typed_parameter,

@@ -49,7 +49,7 @@ public static class Rules
 
     public const string ParametersName = "parameters";
 
-    public const string TypedParatemerName = "typed_parameter";
+    public const string TypedParameterName = "typed_parameter";
 
     public const string UntypedParameterName = "untyped_parameter";
 

@@ -106,22 +106,22 @@ public static class AnalysisNodeUtils
     /// The colon is found by child index, so these indexes have to follow the grammar's child
     /// order: index 2 without bases and 4 with them.
     /// </summary>
-    public static Node? GetClassSemicolon(this Node classDeclNode)
+    public static Node? GetClassColon(this Node classDeclNode)
     {
         var hasBases = classDeclNode.ChildByFieldName("bases") != null;
-        var semicolonPosition = (uint)(hasBases ? 4 : 2);
-        return classDeclNode.Child(semicolonPosition);
+        var colonPosition = (uint)(hasBases ? 4 : 2);
+        return classDeclNode.Child(colonPosition);
     }
 
     /// <summary>
     /// Index 4 without a return type and 5 with one; the extra child is the return type before the
     /// name.
     /// </summary>
-    public static Node? GetFunctionSemicolon(this Node functionDeclNode)
+    public static Node? GetFunctionColon(this Node functionDeclNode)
     {
         var hasReturnType = functionDeclNode.ChildByFieldName("returnType") != null;
-        var semicolonPosition = (uint)(hasReturnType ? 5 : 4);
-        return functionDeclNode.Child(semicolonPosition);
+        var colonPosition = (uint)(hasReturnType ? 5 : 4);
+        return functionDeclNode.Child(colonPosition);
     }
 
     /// <summary>

@@ -164,7 +164,7 @@ public class CheckersFacade : ICheckerFacade
         lock (_multiDocLock)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            var allDocuments = _documentsStorageService.GetAllDocumentsDescriptions();
+            var allDocuments = _documentsStorageService.GetAllDocumentDescriptors();
 
             // Results are cleared and fully recomputed across all documents each run, so a
             // redeclaration resolved in one file also disappears from the other.

@@ -80,7 +80,7 @@ public class RedeclarationsChecker : AbstractMultipleDocumentsVisitorChecker<Red
         return Unit.Value;
     }
 
-    protected override void FinalyzeAnalysis(RedeclarationGlobalCheckerContext globalContext, Dictionary<DocumentUri, List<Diagnostic>> diagnostics)
+    protected override void FinalizeAnalysis(RedeclarationGlobalCheckerContext globalContext, Dictionary<DocumentUri, List<Diagnostic>> diagnostics)
     {
         var knownFunctionsDecls = globalContext.KnownFunctionsDeclarations;
         var knownClassDecls = globalContext.KnownClassesDeclarations;

@@ -22,18 +22,18 @@ public class SyntaxErrorsChecker : AbstractVisitorChecker<BasicVisitorContext>
     public override Unit VisitNamespaceDecl(Node node, BasicVisitorContext context)
     {
         var nameNode = node.ChildByFieldName("name");
-        // The semicolon has no field name, so it is taken by position as child 2.
-        var semicolonNode = node.Child(2);
+        // The colon has no field name, so it is taken by position as child 2.
+        var colonNode = node.Child(2);
         var bodyNode = node.ChildByFieldName("body");
 
         // The checks form an else-if chain, so only the first missing part in source order is
         // reported for each declaration; later gaps surface once it is fixed.
         if (!nameNode.IsPresent())
             ReportError(context, GetNextCharRangeAfter(GetErrorNode(nameNode, node.FirstChild(), node)), DiagnosticCodes.SyntaxNamespaceNameExpected);
-        else if (!semicolonNode.IsPresent())
-            ReportError(context, GetNextCharRangeAfter(GetErrorNode(semicolonNode, nameNode, node.FirstChild(), node)), DiagnosticCodes.SyntaxSemicolonExpected);
+        else if (!colonNode.IsPresent())
+            ReportError(context, GetNextCharRangeAfter(GetErrorNode(colonNode, nameNode, node.FirstChild(), node)), DiagnosticCodes.SyntaxSemicolonExpected);
         else if (!bodyNode.IsPresent())
-            ReportError(context, GetNextCharRangeAfter(GetErrorNode(bodyNode, semicolonNode, nameNode, node.FirstChild(), node)), DiagnosticCodes.SyntaxBodyExpected);
+            ReportError(context, GetNextCharRangeAfter(GetErrorNode(bodyNode, colonNode, nameNode, node.FirstChild(), node)), DiagnosticCodes.SyntaxBodyExpected);
 
 
         return base.VisitNamespaceDecl(node, context);
@@ -42,17 +42,17 @@ public class SyntaxErrorsChecker : AbstractVisitorChecker<BasicVisitorContext>
     public override Unit VisitClassDeclStmnt(Node node, BasicVisitorContext context)
     {
         var nameNode = node.ChildByFieldName("name");
-        // Class and function semicolons come from helpers rather than a fixed index, since their
+        // Class and function colons come from helpers rather than a fixed index, since their
         // position depends on optional parts such as bases or parameters.
-        var semicolonNode = node.GetClassSemicolon();
+        var colonNode = node.GetClassColon();
         var bodyNode = node.ChildByFieldName("body");
 
         if (!nameNode.IsPresent())
             ReportError(context, GetNextCharRangeAfter(GetErrorNode(nameNode, node.FirstChild(), node)), DiagnosticCodes.SyntaxClassNameExpected);
-        else if (!semicolonNode.IsPresent())
-            ReportError(context, GetNextCharRangeAfter(GetErrorNode(semicolonNode, nameNode, node.FirstChild(), node)), DiagnosticCodes.SyntaxSemicolonExpected);
+        else if (!colonNode.IsPresent())
+            ReportError(context, GetNextCharRangeAfter(GetErrorNode(colonNode, nameNode, node.FirstChild(), node)), DiagnosticCodes.SyntaxSemicolonExpected);
         else if (!bodyNode.IsPresent())
-            ReportError(context, GetNextCharRangeAfter(GetErrorNode(bodyNode, semicolonNode, nameNode, node.FirstChild(), node)), DiagnosticCodes.SyntaxBodyExpected);
+            ReportError(context, GetNextCharRangeAfter(GetErrorNode(bodyNode, colonNode, nameNode, node.FirstChild(), node)), DiagnosticCodes.SyntaxBodyExpected);
 
 
         return base.VisitClassDeclStmnt(node, context);
@@ -76,17 +76,17 @@ public class SyntaxErrorsChecker : AbstractVisitorChecker<BasicVisitorContext>
     {
         var nameNode = node.ChildByFieldName("name");
         var parametersNode = node.ChildByFieldName("parameters");
-        var semicolonNode = node.GetFunctionSemicolon();
+        var colonNode = node.GetFunctionColon();
         var bodyNode = node.ChildByFieldName("body");
 
         if (!nameNode.IsPresent())
             ReportError(context, GetNextCharRangeAfter(GetErrorNode(nameNode, node.FirstChild(), node)), DiagnosticCodes.SyntaxFuncNameExpected);
         else if (!parametersNode.IsPresent())
             ReportError(context, GetNextCharRangeAfter(GetErrorNode(parametersNode, nameNode, node.FirstChild(), node)), DiagnosticCodes.SyntaxFuncParamsExpected);
-        else if (!semicolonNode.IsPresent())
-            ReportError(context, GetNextCharRangeAfter(GetErrorNode(semicolonNode, parametersNode, nameNode, node.FirstChild(), node)), DiagnosticCodes.SyntaxSemicolonExpected);
+        else if (!colonNode.IsPresent())
+            ReportError(context, GetNextCharRangeAfter(GetErrorNode(colonNode, parametersNode, nameNode, node.FirstChild(), node)), DiagnosticCodes.SyntaxSemicolonExpected);
         else if (!bodyNode.IsPresent())
-            ReportError(context, GetNextCharRangeAfter(GetErrorNode(bodyNode, semicolonNode, parametersNode, nameNode, node.FirstChild(), node)), DiagnosticCodes.SyntaxBodyExpected);
+            ReportError(context, GetNextCharRangeAfter(GetErrorNode(bodyNode, colonNode, parametersNode, nameNode, node.FirstChild(), node)), DiagnosticCodes.SyntaxBodyExpected);
 
         return base.VisitFunctionDecl(node, context);
     }

@@ -44,7 +44,7 @@ public class UnusedParametersChecker : AbstractVisitorChecker<BasicVisitorContex
                 continue;
                 
             // Если параметр не используется, выдаем предупреждение
-            ReportWarning(context, parameter.NodeName, DiagnosticCodes.UnusedParameter, parameter.Name);
+            ReportWarning(context, parameter.NameNode, DiagnosticCodes.UnusedParameter, parameter.Name);
         }
 
         return base.VisitFunctionDecl(node, context);
@@ -70,7 +70,7 @@ public class UnusedParametersChecker : AbstractVisitorChecker<BasicVisitorContex
                     parameters.Add(new ParameterInfo
                     {
                         Name = name,
-                        NodeName = nameNode
+                        NameNode = nameNode
                     });
                 }
             }

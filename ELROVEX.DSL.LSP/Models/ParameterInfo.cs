@@ -9,5 +9,5 @@ public class ParameterInfo
 {
     public required string Name { get; init; }
     public string? Type { get; init; }
-    public Node? NodeName { get; init; }
+    public Node? NameNode { get; init; }
 }

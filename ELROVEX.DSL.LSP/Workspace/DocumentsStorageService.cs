@@ -107,7 +107,7 @@ public class DocumentsStorageService(ICstBuilder cstBuilder) : IDocumentsStorage
         }
     }
 
-    public List<DslDocumentDescriptor> GetAllDocumentsDescriptions()
+    public List<DslDocumentDescriptor> GetAllDocumentDescriptors()
     {
         lock (_lock)
         {

@@ -13,7 +13,7 @@ public interface IDocumentsStorageService
     void RemoveDoc(DocumentUri uri);
     DslDocumentDescriptor GetDocumentDescriptor(DocumentUri uri);
 
-    List<DslDocumentDescriptor> GetAllDocumentsDescriptions();
+    List<DslDocumentDescriptor> GetAllDocumentDescriptors();
     
     event EventHandler<DocumentUri> DocumentChanged;
     

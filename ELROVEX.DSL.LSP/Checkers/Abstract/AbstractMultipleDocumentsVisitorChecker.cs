@@ -29,19 +29,19 @@ public abstract class AbstractMultipleDocumentsVisitorChecker<TGlobalContext, TD
             // them and collects state across documents.
             var docContext = GetInitialDocumentContext(docDescriptor, globalContext);
             Visit(docDescriptor.CstTree.RootNode(), docContext);
-            // The list is copied so that later additions in FinalyzeAnalysis do not change the
+            // The list is copied so that later additions in FinalizeAnalysis do not change the
             // document context's own collection.
             diagnostics[docDescriptor.Uri] = new List<Diagnostic>(docContext.Diagnostics);
         }
 
         // Runs only after every document has been visited, so the global context is complete here.
         // A document listed twice keeps only the diagnostics of its last visit.
-        FinalyzeAnalysis(globalContext, diagnostics);
+        FinalizeAnalysis(globalContext, diagnostics);
 
         return diagnostics;
     }
 
-    protected virtual void FinalyzeAnalysis(TGlobalContext globalContext, Dictionary<DocumentUri, List<Diagnostic>> diagnostics)
+    protected virtual void FinalizeAnalysis(TGlobalContext globalContext, Dictionary<DocumentUri, List<Diagnostic>> diagnostics)
     {
     }
 

@@ -112,7 +112,7 @@ public class DslSemanticTokensHandler(IDocumentsStorageService documentsStorageS
                 case Rules.FunctionDeclarationName:
                     Push(context, node, SemanticTokenType.Function);
                     break;
-                case Rules.TypedParatemerName:
+                case Rules.TypedParameterName:
                 case Rules.UntypedParameterName:
                     Push(context, node, SemanticTokenType.Parameter);
                     break;

@@ -14,7 +14,7 @@ namespace ELROVEX.DSL.LSP.Tests.Highlighting;
 
 using Range = OmniSharp.Extensions.LanguageServer.Protocol.Models.Range;
 
-public class HightlightingTests : AbstractElrovexLspTest
+public class HighlightingTests : AbstractElrovexLspTest
 {
   [Fact]
   public async Task Test()
