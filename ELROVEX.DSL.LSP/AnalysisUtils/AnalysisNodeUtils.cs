@@ -1,4 +1,5 @@
 using TreeSitter;
+using ELROVEX.DSL.LSP.Abstract;
 using ELROVEX.DSL.LSP.Models;
 using OmniSharp.Extensions.LanguageServer.Protocol.Models;
 using Range = OmniSharp.Extensions.LanguageServer.Protocol.Models.Range;
@@ -109,7 +110,7 @@ public static class AnalysisNodeUtils
     public static Node? GetClassColon(this Node classDeclNode)
     {
         var hasBases = classDeclNode.ChildByFieldName("bases") != null;
-        var colonPosition = (uint)(hasBases ? 4 : 2);
+        var colonPosition = (uint)(hasBases ? NodeChildren.ClassWithBasesColon : NodeChildren.ClassWithoutBasesColon);
         return classDeclNode.Child(colonPosition);
     }
 
@@ -120,7 +121,7 @@ public static class AnalysisNodeUtils
     public static Node? GetFunctionColon(this Node functionDeclNode)
     {
         var hasReturnType = functionDeclNode.ChildByFieldName("returnType") != null;
-        var colonPosition = (uint)(hasReturnType ? 5 : 4);
+        var colonPosition = (uint)(hasReturnType ? NodeChildren.FunctionWithTypeColon : NodeChildren.FunctionWithoutTypeColon);
         return functionDeclNode.Child(colonPosition);
     }
 

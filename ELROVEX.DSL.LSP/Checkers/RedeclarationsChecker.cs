@@ -93,7 +93,7 @@ public class RedeclarationsChecker : AbstractMultipleDocumentsVisitorChecker<Red
             {
                 foreach (var desc in funcDecls)
                 {
-                    ReportRedeclarationError(desc, DiagnosticCodes.FunctionRedeclaration, funcDecls, "one more function is declared here", diagnostics, func.FuncName);
+                    ReportRedeclarationError(desc, DiagnosticCodes.FunctionRedeclaration, funcDecls, DiagnosticsConstants.FunctionRedeclarationRelatedItemMessage, diagnostics, func.FuncName);
                 }
             }
         }
@@ -104,7 +104,7 @@ public class RedeclarationsChecker : AbstractMultipleDocumentsVisitorChecker<Red
             {
                 foreach (var desc in classDecls)
                 {
-                    ReportRedeclarationError(desc, DiagnosticCodes.ClassRedeclaration, classDecls, "one more class is declared here", diagnostics, classDesc.Name);
+                    ReportRedeclarationError(desc, DiagnosticCodes.ClassRedeclaration, classDecls, DiagnosticsConstants.ClassRedeclarationRelatedItemMessage, diagnostics, classDesc.Name);
                 }
             }
         }
@@ -149,7 +149,7 @@ public class RedeclarationsChecker : AbstractMultipleDocumentsVisitorChecker<Red
             Range = funcDescriptor.Node.ToRange(),
             Severity = DiagnosticSeverity.Error,
             Message = DiagnosticMessages.Format(code, messageArgs),
-            Source = "ELROVEX DSL",
+            Source = LspServerConstants.ElrovexDslSourceName,
             Code = code.ToString(),
             RelatedInformation = new Container<DiagnosticRelatedInformation>(relatedInformation)
         };

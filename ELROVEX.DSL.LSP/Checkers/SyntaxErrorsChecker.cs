@@ -23,7 +23,7 @@ public class SyntaxErrorsChecker : AbstractVisitorChecker<BasicVisitorContext>
     {
         var nameNode = node.ChildByFieldName("name");
         // The colon has no field name, so it is taken by position as child 2.
-        var colonNode = node.Child(2);
+        var colonNode = node.Child(NodeChildren.NamespaceColon);
         var bodyNode = node.ChildByFieldName("body");
 
         // The checks form an else-if chain, so only the first missing part in source order is
@@ -105,13 +105,13 @@ public class SyntaxErrorsChecker : AbstractVisitorChecker<BasicVisitorContext>
     {
         // The detect statement is read by position: open paren at 1, commas at 3 and 5, close
         // paren at 7.
-        var openParen = node.Child(1);
+        var openParen = node.Child(NodeChildren.DetectOpenParenthesis);
         var vulnerableExpr = node.ChildByFieldName("vulnerable_exp");
-        var comma_1 = node.Child(3);
+        var comma_1 = node.Child(NodeChildren.DetectCommaAfterExpr);
         var vulnerType = node.ChildByFieldName("vuln_type");
-        var comma_2 = node.Child(5);
+        var comma_2 = node.Child(NodeChildren.DetectCommaAfterType);
         var pvoGrammar = node.ChildByFieldName("pvo_grammar");
-        var closeParen = node.Child(7);
+        var closeParen = node.Child(NodeChildren.DetectCloseParenthesis);
 
         if (!openParen.IsPresent())
             ReportError(context, GetNextCharRangeAfter(GetErrorNode(openParen, node)), DiagnosticCodes.SyntaxOpenParenExpected);
@@ -132,11 +132,11 @@ public class SyntaxErrorsChecker : AbstractVisitorChecker<BasicVisitorContext>
     {
         var variableNode = node.ChildByFieldName("variable");
         // The dot, keyword and parens have no field names and are taken by position 1, 2, 3 and 5.
-        var dot = node.Child(1);
-        var filterKeyword = node.Child(2);
-        var openParen = node.Child(3);
+        var dot = node.Child(NodeChildren.FilterPeriod);
+        var filterKeyword = node.Child(NodeChildren.FilterFilterKw);
+        var openParen = node.Child(NodeChildren.FilterOpenParenthesis);
         var filterId = node.ChildByFieldName("filterId");
-        var closeParen = node.Child(5);
+        var closeParen = node.Child(NodeChildren.FilterCloseParenthesis);
 
         if (!variableNode.IsPresent())
             ReportError(context, GetNextCharRangeAfter(GetErrorNode(variableNode, node)), DiagnosticCodes.SyntaxFilterVariableExpected);

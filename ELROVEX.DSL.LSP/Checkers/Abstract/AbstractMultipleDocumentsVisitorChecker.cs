@@ -52,7 +52,7 @@ public abstract class AbstractMultipleDocumentsVisitorChecker<TGlobalContext, TD
             Range = node.ToRange(),
             Severity = DiagnosticSeverity.Error,
             Message = DiagnosticMessages.Format(code, messageArgs),
-            Source = "ELROVEX DSL",
+            Source = LspServerConstants.ElrovexDslSourceName,
             Code = code.ToString()
         };
 

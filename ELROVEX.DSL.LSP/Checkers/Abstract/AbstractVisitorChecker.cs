@@ -31,7 +31,7 @@ public abstract class AbstractVisitorChecker<TContext> : BaseDslVisitor<TContext
             Range = range,
             Severity = DiagnosticSeverity.Error,
             Message = DiagnosticMessages.Format(code, messageArgs),
-            Source = "ELROVEX DSL",
+            Source = LspServerConstants.ElrovexDslSourceName,
             Code = code.ToString()
         });
     }
@@ -55,7 +55,7 @@ public abstract class AbstractVisitorChecker<TContext> : BaseDslVisitor<TContext
             Range = range,
             Severity = DiagnosticSeverity.Warning,
             Message = DiagnosticMessages.Format(code, messageArgs),
-            Source = "ELROVEX DSL",
+            Source = LspServerConstants.ElrovexDslSourceName,
             Code = code.ToString()
         });
     }
