@@ -67,13 +67,13 @@ public abstract class AbstractElrovexLspTest : LanguageProtocolTestBase
     {
         // Every document is opened before any request, so the server knows all of them when it
         // answers.
-        foreach (var (documentUri, shellContent) in documentsToAnalysis)
+        foreach (var (documentUri, testContent) in documentsToAnalysis)
             client.DidOpenTextDocument(new DidOpenTextDocumentParams
             {
                 TextDocument = new TextDocumentItem
                 {
                     LanguageId = "dsl",
-                    Text = shellContent.Code,
+                    Text = testContent.Code,
                     Uri = documentUri
                 }
             });

@@ -97,13 +97,13 @@ public class CompletionsTests : AbstractElrovexLspTest
             var meta = content.GetMeta();
             meta.Should().NotBeNull($"no testmeta found for file {uri.Path}");
             meta!.CompletionsAtIndex.Should().NotBeNull($"no completions info in testmeta for file {uri.Path}");
-            HashSet<string> expectedCodes = meta.CompletionsAtIndex!;
+            HashSet<string> expectedLabels = meta.CompletionsAtIndex!;
             // The comparison is by label only and ignores order, so a changed detail or sort order
             // does not fail the test, while an extra or missing label does.
             completionList.Items
                 .Select(item => item.Label)
                 .Should()
-                .BeEquivalentTo(expectedCodes, "");
+                .BeEquivalentTo(expectedLabels, "");
             
         }        
         

@@ -173,7 +173,7 @@ public static class CompletionContextAnalyzer
     {
         // "\(*" also matches zero parentheses, so any occurrence of "Detect" succeeds and the
         // content starts right after it.
-        var detectMatch = System.Text.RegularExpressions.Regex.Match(linePrefix, @"Detect\(*");
+        var detectMatch = Regex.Match(linePrefix, @"Detect\(*");
         
         if (!detectMatch.Success)
         {
@@ -186,10 +186,10 @@ public static class CompletionContextAnalyzer
         // calls or strings would also be counted.
         var argCount = content.Count(c => c == ',') + 1;
         
-        var lastSpaceIndex = content.LastIndexOf(',');
+        var lastCommaIndex = content.LastIndexOf(',');
         
         // Only the text after the last comma is the partial argument being typed.
-        var prefix = lastSpaceIndex >= 0 ? content.Substring(lastSpaceIndex + 1).Trim() : content.Trim();
+        var prefix = lastCommaIndex >= 0 ? content.Substring(lastCommaIndex + 1).Trim() : content.Trim();
         
         // A trailing ")" inserted by the editor is dropped so it is not taken as part of the
         // identifier.

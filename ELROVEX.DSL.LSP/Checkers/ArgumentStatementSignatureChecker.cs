@@ -15,11 +15,11 @@ namespace ELROVEX.DSL.LSP.Checkers;
 /// parameters, and that vulnerability types, PVO grammars and filter arguments are known to the
 /// resources provider.
 /// </summary>
-public class ArgumentStatementSignatureChecker(IResourcesProvider resourcesProvider) : AbstractVisitorChecker<ArgumentStatementSignatureChecker.DetectStmntSignCheckerContext>
+public class ArgumentStatementSignatureChecker(IResourcesProvider resourcesProvider) : AbstractVisitorChecker<ArgumentStatementSignatureChecker.ArgumentStatementSignatureCheckerContext>
 {
     private readonly IResourcesProvider _resourcesProvider = resourcesProvider;
 
-    public class DetectStmntSignCheckerContext : BasicVisitorContext
+    public class ArgumentStatementSignatureCheckerContext : BasicVisitorContext
     {
         public FunctionDescriptor Function { get; set; } = new();
     }
@@ -35,15 +35,15 @@ public class ArgumentStatementSignatureChecker(IResourcesProvider resourcesProvi
 
     /// <summary>
     /// Fetch the function parameter name list.
-    /// So we can grasp the function arguments while condifiring return statement boundaries
+    /// So we can grasp the function arguments while considering return statement boundaries
     /// </summary>
-    public override Unit VisitFunctionDecl(Node node, DetectStmntSignCheckerContext context)
+    public override Unit VisitFunctionDecl(Node node, ArgumentStatementSignatureCheckerContext context)
     {
         var sourceCode = context.Code;
 
         // A missing parameters field yields null through the conditional chain; children without a
         // present name node are dropped, so punctuation nodes never become names.
-        var parameterList = (node.ChildByFieldName("parameters"))?
+        var parameterList = node.ChildByFieldName("parameters")?
             .Children()?
             .Select(child =>
             {
@@ -77,7 +77,7 @@ public class ArgumentStatementSignatureChecker(IResourcesProvider resourcesProvi
     /// <summary>
     /// Checks return statement boundaries: only function argument declarations could be returned
     /// </summary>
-    public override Unit VisitReturnStmnt(Node node, DetectStmntSignCheckerContext context)
+    public override Unit VisitReturnStmnt(Node node, ArgumentStatementSignatureCheckerContext context)
     {
         var sourceCode = context.Code;
         // Only the first identifier child is checked; a return without an identifier, or returning
@@ -99,50 +99,50 @@ public class ArgumentStatementSignatureChecker(IResourcesProvider resourcesProvi
     }
 
 
-    public override Unit VisitDetectStmnt(Node node, DetectStmntSignCheckerContext context)
+    public override Unit VisitDetectStmnt(Node node, ArgumentStatementSignatureCheckerContext context)
     {
         var sourceCode = context.Code;
 
-        var leftChildOfDetect = node.ChildByFieldName("vulnerable_exp");
-        if (leftChildOfDetect.IsPresent())
+        var vulnerableExpression = node.ChildByFieldName("vulnerable_exp");
+        if (vulnerableExpression.IsPresent())
         {
-            var identifierInParameterStatement = leftChildOfDetect.GetText(sourceCode);
+            var vulnerableVariable = vulnerableExpression.GetText(sourceCode);
             var functionParameters = context.Function.Arguments;
             // The diagnostic lists the allowed parameters, joined with ", ", so with parameters a
             // and b the message carries "a, b".
-            if (!functionParameters.Contains(identifierInParameterStatement))
+            if (!functionParameters.Contains(vulnerableVariable))
             {
                 ReportError(context,
-                    leftChildOfDetect,
+                    vulnerableExpression,
                     DiagnosticCodes.OnlyFunctionArgumentsCanBePassedToDetect,
-                    identifierInParameterStatement,
+                    vulnerableVariable,
                     string.Join(", ", functionParameters));
             }
         }
 
-        var leftOfDetect = node.ChildByFieldName("vuln_type");
+        var vulnTypeNode = node.ChildByFieldName("vuln_type");
 
-        if (leftOfDetect.IsPresent())
+        if (vulnTypeNode.IsPresent())
         {
-            var vulnType = leftOfDetect.GetText(sourceCode);
+            var vulnType = vulnTypeNode.GetText(sourceCode);
 
             // Text is compared exactly as written in the source, so case or spacing differences
             // count as unknown.
             if (!_resourcesProvider.GetVulnerabilityTypes().Contains(vulnType))
             {
-                ReportError(context, leftOfDetect, DiagnosticCodes.UnknownVulnerabilityType, vulnType);
+                ReportError(context, vulnTypeNode, DiagnosticCodes.UnknownVulnerabilityType, vulnType);
             }
         }
 
-        var rightOfDetect = node.ChildByFieldName("pvo_grammar");
+        var pvoGrammarNode = node.ChildByFieldName("pvo_grammar");
 
-        if (rightOfDetect.IsPresent())
+        if (pvoGrammarNode.IsPresent())
         {
-            var vulnPvo = rightOfDetect.GetText(sourceCode);
+            var pvoGrammar = pvoGrammarNode.GetText(sourceCode);
 
-            if (!_resourcesProvider.GetPvoGrammars().Contains(vulnPvo))
+            if (!_resourcesProvider.GetPvoGrammars().Contains(pvoGrammar))
             {
-                ReportError(context, rightOfDetect, DiagnosticCodes.UnknownPvoGrammar, vulnPvo);
+                ReportError(context, pvoGrammarNode, DiagnosticCodes.UnknownPvoGrammar, pvoGrammar);
             }
         }
 
@@ -151,31 +151,31 @@ public class ArgumentStatementSignatureChecker(IResourcesProvider resourcesProvi
         return base.VisitDetectStmnt(node, context);
     }
 
-    public override Unit VisitFilter(Node node, DetectStmntSignCheckerContext context)
+    public override Unit VisitFilter(Node node, ArgumentStatementSignatureCheckerContext context)
     {
         var sourceCode = context.Code;
 
-        var leftOfFilter = node.ChildByFieldName("variable");
+        var filterVariableNode = node.ChildByFieldName("variable");
 
-        if (leftOfFilter.IsPresent())
+        if (filterVariableNode.IsPresent())
         {
-            var filteredVariable = leftOfFilter.GetText(sourceCode);
+            var filteredVariable = filterVariableNode.GetText(sourceCode);
             var functionParameters = context.Function.Arguments;
             if (!functionParameters.Contains(filteredVariable))
             {
                 ReportError(context,
-                    leftOfFilter,
+                    filterVariableNode,
                     DiagnosticCodes.UnresolvedReferenceInFilter,
                     filteredVariable,
                     string.Join(", ", functionParameters));
             }
         }
 
-        var rightOfFilter = node.ChildByFieldName("filterId");
+        var filterIdNode = node.ChildByFieldName("filterId");
 
-        if (rightOfFilter.IsPresent())
+        if (filterIdNode.IsPresent())
         {
-            var filterArgument = rightOfFilter.GetText(sourceCode);
+            var filterArgument = filterIdNode.GetText(sourceCode);
 
             var knownPvos = _resourcesProvider.GetPvoGrammars();
             var knownVulnerabilities = _resourcesProvider.GetVulnerabilityTypes();
@@ -187,16 +187,16 @@ public class ArgumentStatementSignatureChecker(IResourcesProvider resourcesProvi
 
             if (isUnexpectedFilterArgumentUsed)
             {
-                ReportError(context, rightOfFilter, DiagnosticCodes.UnknownFilterArgument, filterArgument);
+                ReportError(context, filterIdNode, DiagnosticCodes.UnknownFilterArgument, filterArgument);
             }
         }
 
         return base.VisitFilter(node, context);
     }
 
-    protected override DetectStmntSignCheckerContext GetInitialContext(DslDocumentDescriptor documentDescriptor)
+    protected override ArgumentStatementSignatureCheckerContext GetInitialContext(DslDocumentDescriptor documentDescriptor)
     {
-        return new DetectStmntSignCheckerContext
+        return new ArgumentStatementSignatureCheckerContext
         {
             CancellationToken = documentDescriptor.CancellationToken,
             Code = documentDescriptor.Code,

@@ -129,11 +129,11 @@ public class RedeclarationsChecker : AbstractMultipleDocumentsVisitorChecker<Red
         return new RedeclarationGlobalCheckerContext();
     }
 
-    private void ReportRedeclarationError(DeclarationDescriptor funcDescriptor, DiagnosticCodes code, List<DeclarationDescriptor> relatedDeclarations, string relatedMessage, Dictionary<DocumentUri, List<Diagnostic>> diagnostics, params object[] messageArgs)
+    private void ReportRedeclarationError(DeclarationDescriptor declaration, DiagnosticCodes code, List<DeclarationDescriptor> relatedDeclarations, string relatedMessage, Dictionary<DocumentUri, List<Diagnostic>> diagnostics, params object[] messageArgs)
     {
         // Compared by reference, not by record equality, so only this exact declaration is left
         // out of its own related list.
-        var relatedInformation = relatedDeclarations.Where(desc => !ReferenceEquals(desc, funcDescriptor)).Select(desc =>
+        var relatedInformation = relatedDeclarations.Where(desc => !ReferenceEquals(desc, declaration)).Select(desc =>
             new DiagnosticRelatedInformation()
             {
                 Location = new Location()
@@ -146,7 +146,7 @@ public class RedeclarationsChecker : AbstractMultipleDocumentsVisitorChecker<Red
         );
         var diagnostic = new Diagnostic()
         {
-            Range = funcDescriptor.Node.ToRange(),
+            Range = declaration.Node.ToRange(),
             Severity = DiagnosticSeverity.Error,
             Message = DiagnosticMessages.Format(code, messageArgs),
             Source = LspServerConstants.ElrovexDslSourceName,
@@ -154,7 +154,7 @@ public class RedeclarationsChecker : AbstractMultipleDocumentsVisitorChecker<Red
             RelatedInformation = new Container<DiagnosticRelatedInformation>(relatedInformation)
         };
 
-        ReportError(funcDescriptor.Uri, diagnostic, diagnostics);
+        ReportError(declaration.Uri, diagnostic, diagnostics);
     }
 
     public class RedeclarationVisitorContext : MultiDocumentVisitorContext

@@ -123,13 +123,13 @@ public class ReturnTypeChecker : AbstractVisitorChecker<ReturnTypeChecker.Return
                 if (exprVarNode.IsPresent())
                 {
                     var varName = exprVarNode.GetText(sourceCode);
-                    var paramNode = context.CurrentFunction.Parameters.FirstOrDefault(p => p.Name == varName);
-                    if (paramNode is null)
+                    var filteredParam = context.CurrentFunction.Parameters.FirstOrDefault(p => p.Name == varName);
+                    if (filteredParam is null)
                     {
                         return null;
                     }
 
-                    return paramNode.Type;
+                    return filteredParam.Type;
                 }
 
                 return null;

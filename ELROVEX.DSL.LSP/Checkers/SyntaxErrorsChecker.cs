@@ -63,12 +63,12 @@ public class SyntaxErrorsChecker : AbstractVisitorChecker<BasicVisitorContext>
         // Only the last base class is used, as the anchor for a missing close paren when nothing
         // follows it.
         var baseNode = node.ChildrenByFieldName("base_class").LastOrDefault();
-        var args = node.LastChild();
+        var closeParen = node.LastChild();
 
         // A present last child that is not ")" still counts as missing, because a recovered tree
         // can end the list with some other token.
-        if (!args.IsPresent() || args.GetText(context.Code) != ")")
-            ReportError(context, GetNextCharRangeAfter(GetErrorNode(args, baseNode, node)), DiagnosticCodes.SyntaxCloseParenExpected);
+        if (!closeParen.IsPresent() || closeParen.GetText(context.Code) != ")")
+            ReportError(context, GetNextCharRangeAfter(GetErrorNode(closeParen, baseNode, node)), DiagnosticCodes.SyntaxCloseParenExpected);
 
         return base.VisitClassBase(node, context);
     }
@@ -107,9 +107,9 @@ public class SyntaxErrorsChecker : AbstractVisitorChecker<BasicVisitorContext>
         // paren at 7.
         var openParen = node.Child(NodeChildren.DetectOpenParenthesis);
         var vulnerableExpr = node.ChildByFieldName("vulnerable_exp");
-        var comma_1 = node.Child(NodeChildren.DetectCommaAfterExpr);
+        var firstComma = node.Child(NodeChildren.DetectCommaAfterExpr);
         var vulnerType = node.ChildByFieldName("vuln_type");
-        var comma_2 = node.Child(NodeChildren.DetectCommaAfterType);
+        var secondComma = node.Child(NodeChildren.DetectCommaAfterType);
         var pvoGrammar = node.ChildByFieldName("pvo_grammar");
         var closeParen = node.Child(NodeChildren.DetectCloseParenthesis);
 
@@ -118,11 +118,11 @@ public class SyntaxErrorsChecker : AbstractVisitorChecker<BasicVisitorContext>
         else if (!vulnerableExpr.IsPresent())
             ReportError(context, GetNextCharRangeAfter(GetErrorNode(vulnerableExpr, openParen, node)), DiagnosticCodes.SyntaxDetectExpressionExpected);
         else if (!vulnerType.IsPresent())
-            ReportError(context, GetNextCharRangeAfter(GetErrorNode(vulnerType, comma_1, vulnerableExpr, openParen, node)), DiagnosticCodes.SyntaxDetectVulnerTypeExpected);
+            ReportError(context, GetNextCharRangeAfter(GetErrorNode(vulnerType, firstComma, vulnerableExpr, openParen, node)), DiagnosticCodes.SyntaxDetectVulnerTypeExpected);
         else if (!pvoGrammar.IsPresent())
-            ReportError(context, GetNextCharRangeAfter(GetErrorNode(pvoGrammar, comma_2, vulnerType, comma_1, vulnerableExpr, openParen, node)), DiagnosticCodes.SyntaxDetectPvoGrammarExpected);
+            ReportError(context, GetNextCharRangeAfter(GetErrorNode(pvoGrammar, secondComma, vulnerType, firstComma, vulnerableExpr, openParen, node)), DiagnosticCodes.SyntaxDetectPvoGrammarExpected);
         else if (!closeParen.IsPresent())
-            ReportError(context, GetNextCharRangeAfter(GetErrorNode(closeParen, pvoGrammar, comma_2, vulnerType, comma_1, vulnerableExpr, openParen, node)), DiagnosticCodes.SyntaxCloseParenExpected);
+            ReportError(context, GetNextCharRangeAfter(GetErrorNode(closeParen, pvoGrammar, secondComma, vulnerType, firstComma, vulnerableExpr, openParen, node)), DiagnosticCodes.SyntaxCloseParenExpected);
 
 
         return base.VisitDetectStmnt(node, context);

@@ -71,10 +71,10 @@ public class CompletionProvider : ICompletionProvider
     private static CompletionDescriptor GetCompletionDescriptor(Node nearestNode, string code, uint offset, CancellationToken cancellationToken)
     {
         // Context analysis takes precedence; the tree walk runs only when it reports Unknown.
-        var apfContext = CompletionContextAnalyzer.GetCompletionByContext(nearestNode, code, offset);
-        if (apfContext.Kind != CompletionKind.Unknown)
+        var contextDescriptor = CompletionContextAnalyzer.GetCompletionByContext(nearestNode, code, offset);
+        if (contextDescriptor.Kind != CompletionKind.Unknown)
         {
-            return apfContext;
+            return contextDescriptor;
         }
 
         return GetStandardCompletionDescriptor(nearestNode, code, cancellationToken);

@@ -61,7 +61,7 @@ public class SemanticDocumentationProvider(
         // Anonymous tokens such as punctuation never get semantic hover.
         if (!node.IsNamed()) return default;
 
-        var childrenNodeForTraverse = (Node?)null;
+        Node? childOnPath = null;
         do
         {
             cancellationToken.ThrowIfCancellationRequested();
@@ -70,20 +70,20 @@ public class SemanticDocumentationProvider(
                 case "detect_statement":
                     // A detect statement ends the walk even when the path came through some other
                     // child, so outer nodes are never consulted.
-                    return node.ChildByFieldName("pvo_grammar") == childrenNodeForTraverse
-                        ? new DocumentationDescriptor(DocumentationType.PvoGrammar, childrenNodeForTraverse!.GetText(code))
-                        : node.ChildByFieldName("vuln_type") == childrenNodeForTraverse
+                    return node.ChildByFieldName("pvo_grammar") == childOnPath
+                        ? new DocumentationDescriptor(DocumentationType.PvoGrammar, childOnPath!.GetText(code))
+                        : node.ChildByFieldName("vuln_type") == childOnPath
                             ? new DocumentationDescriptor(DocumentationType.VulnerabilityType,
-                                childrenNodeForTraverse!.GetText(code))
+                                childOnPath!.GetText(code))
                             : default;
                 // A filter expression reached through any child other than filterId does not stop
                 // the walk; the search continues to its ancestors.
-                case "filter_expression" when node.ChildByFieldName("filterId") == childrenNodeForTraverse:
+                case "filter_expression" when node.ChildByFieldName("filterId") == childOnPath:
                     return new DocumentationDescriptor(DocumentationType.GrammarUnionVulnerabilityType,
-                        childrenNodeForTraverse!.GetText(code));
+                        childOnPath!.GetText(code));
             }
 
-            childrenNodeForTraverse = node;
+            childOnPath = node;
             node = node.Parent();
         } while (node is not null);
 
@@ -91,7 +91,7 @@ public class SemanticDocumentationProvider(
     }
 
     private record struct DocumentationDescriptor(
-        SemanticDocumentationProvider.DocumentationType DocumentationType,
+        DocumentationType DocumentationType,
         string DocumentationName);
 
     private enum DocumentationType
