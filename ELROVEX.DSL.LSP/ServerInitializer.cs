@@ -33,7 +33,7 @@ public static class ServerInitializer
     /// </summary>
     public static LanguageServerOptions ConfigureElrovexLspServer(this LanguageServerOptions opt)
     {
-        var configuredOptions = opt
+        return opt
             .WithHandler<Handlers.SemanticTokens.DslSemanticTokensHandler>()
             .WithHandler<Handlers.DocUpdater.DslDocumentSyncHandler>()
             .WithHandler<Handlers.Completion.DslCompletionHandler>()
@@ -97,6 +97,5 @@ public static class ServerInitializer
                 services.AddSingleton<CodeActionProviderRegistry>(sp =>
                     sp.GetRequiredService<ICodeActionsFacade>().Registry);
             });
-        return configuredOptions;
     }
 }

@@ -59,8 +59,7 @@ public abstract class AbstractElrovexLspTest : LanguageProtocolTestBase
     {
         // Relative paths resolve against the test data folder, so test data names are given
         // relative to it.
-        var normalizedRelPath = Path.Combine(TestDirectoriesUtils.GetCurrentNamespaceTestDataPath(), relPath);
-        return normalizedRelPath;
+        return Path.Combine(TestDirectoriesUtils.GetCurrentNamespaceTestDataPath(), relPath);
     }
 
     protected void OpenAllFiles(ILanguageClient client, Dictionary<DocumentUri, TestContent> documentsToAnalysis)

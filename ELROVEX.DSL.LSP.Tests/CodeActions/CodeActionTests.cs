@@ -167,10 +167,10 @@ public class CodeActionTests : AbstractElrovexLspTest
     /// </summary>
     private string ApplyTextEdit(string[] lines, TextEdit edit)
     {
-        int startLine = (int)edit.Range.Start.Line;
-        int startChar = (int)edit.Range.Start.Character;
-        int endLine = (int)edit.Range.End.Line;
-        int endChar = (int)edit.Range.End.Character;
+        int startLine = edit.Range.Start.Line;
+        int startChar = edit.Range.Start.Character;
+        int endLine = edit.Range.End.Line;
+        int endChar = edit.Range.End.Character;
         // Build new content
         var result = new StringBuilder();
         

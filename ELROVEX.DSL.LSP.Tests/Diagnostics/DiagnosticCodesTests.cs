@@ -87,7 +87,7 @@ public class DiagnosticCodesTests: AbstractElrovexLspTest
                 // Marker names combine severity and code, for example "error_X", and use the full
                 // start-to-end range, so the expected sample must match severity, code and
                 // position.
-                actual.AddMarker($"{severityText}_{code.ToString()}", 
+                actual.AddMarker($"{severityText}_{code}", 
                                   line: range.Start.Line, 
                                   column: range.Start.Character,
                                   endLine: range.End.Line,

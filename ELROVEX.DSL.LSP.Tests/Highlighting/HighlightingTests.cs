@@ -80,7 +80,7 @@ public class HighlightingTests : AbstractElrovexLspTest
       // The start delta is relative to the previous token only on the same line. After a line
       // change it is absolute. For example, tokens at (2,4) and (2,10) encode delta 6, while a
       // token at (3,2) encodes 2.
-      var tokenStartChar = line + deltaLine == line
+      var tokenStartChar = deltaLine == 0
                              ? startChar + deltaStart
                              : deltaStart;
       // A token never spans lines, so the end line equals the start line.

@@ -276,8 +276,7 @@ public static class AnalysisNodeUtils
         var parameters = functionNode.ChildByFieldName("parameters");
         if (parameters.IsPresent())
         {
-            var paramNode = FindParameterInNode(parameters, parameterName, code);
-            return paramNode;
+            return FindParameterInNode(parameters, parameterName, code);
         }
         return null;
     }

@@ -79,13 +79,11 @@ public class NestedDeclarationsChecker : AbstractVisitorChecker<BasicVisitorCont
 
     protected override BasicVisitorContext GetInitialContext(DslDocumentDescriptor documentDescriptor)
     {
-        var context = new BasicVisitorContext
+        return new BasicVisitorContext
         {
             CancellationToken = documentDescriptor.CancellationToken,
             Code = documentDescriptor.Code,
             Diagnostics = []
         };
-
-        return context;
     }
 }

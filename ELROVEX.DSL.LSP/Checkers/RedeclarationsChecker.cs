@@ -112,7 +112,7 @@ public class RedeclarationsChecker : AbstractMultipleDocumentsVisitorChecker<Red
 
     protected override RedeclarationVisitorContext GetInitialDocumentContext(DslDocumentDescriptor documentDescriptor, RedeclarationGlobalCheckerContext globalContext)
     {
-        var context = new RedeclarationVisitorContext
+        return new RedeclarationVisitorContext
         {
             CancellationToken = documentDescriptor.CancellationToken,
             Code = documentDescriptor.Code,
@@ -120,8 +120,6 @@ public class RedeclarationsChecker : AbstractMultipleDocumentsVisitorChecker<Red
             GlobalContext = globalContext,
             Diagnostics = []
         };
-
-        return context;
     }
 
     protected override RedeclarationGlobalCheckerContext GetInitialGlobalContext()

@@ -140,14 +140,12 @@ public class ReturnTypeChecker : AbstractVisitorChecker<ReturnTypeChecker.Return
 
     protected override ReturnTypeCheckerContext GetInitialContext(DslDocumentDescriptor documentDescriptor)
     {
-        var context = new ReturnTypeCheckerContext
+        return new ReturnTypeCheckerContext
         {
             CancellationToken = documentDescriptor.CancellationToken,
             Code = documentDescriptor.Code,
             Diagnostics = []
         };
-
-        return context;
     }
 
     private IServerSettingsService _settingsService;

@@ -63,7 +63,7 @@ public abstract class AbstractMultipleDocumentsVisitorChecker<TGlobalContext, TD
     /// Adds a diagnostic after the visiting pass, creating the list when the uri has no entry yet,
     /// so documents outside the checked set can also receive diagnostics.
     /// </summary>
-    protected void ReportError(DocumentUri uri, OmniSharp.Extensions.LanguageServer.Protocol.Models.Diagnostic diagnostic, 
+    protected void ReportError(DocumentUri uri, Diagnostic diagnostic, 
         Dictionary<DocumentUri, List<Diagnostic>> diagnostics)
     {
         if (!diagnostics.ContainsKey(uri))

@@ -14,13 +14,7 @@ public struct CompletionDescriptor
     public Node NodeToReplace = null;
     
     public required string Code;
-    private Dictionary<string, object>? _dict;
-
-    public Dictionary<string, object>? AdditionalData
-    {
-        readonly get => _dict;
-        set => _dict = value;
-    }
+    public Dictionary<string, object>? AdditionalData { get; set; }
 
     public CompletionDescriptor()
     {
