@@ -163,7 +163,7 @@ public class SyntaxErrorsChecker : AbstractVisitorChecker<BasicVisitorContext>
         if (node == null)
             return Unit.Value;
 
-        // Проверяем отсутствующие узлы и узлы ошибок
+        // Checks missing nodes and error nodes
         if (node.IsMissing() || (node.IsErrorNode() && !HasAnyErrorChildren(node)))
         {
             ReportError(context, node, DiagnosticCodes.SyntaxGeneral, node.ToString());

@@ -29,13 +29,13 @@ public class UnusedParametersChecker : AbstractVisitorChecker<BasicVisitorContex
         if (!parametersNode.IsPresent() || !bodyNode.IsPresent())
             return base.VisitFunctionDecl(node, context);
 
-        // Собираем все параметры из параметров функции
+        // Collect every parameter of the function
         var parameters = CollectParameters(parametersNode, context);
         
-        // Собираем все использованные идентификаторы в теле функции
+        // Collect every identifier used in the function body
         var usedIdentifiers = CollectUsedIdentifiers(bodyNode, context);
 
-        // Проверяем каждый параметр на использование
+        // Check each parameter for a use
         foreach (var parameter in parameters)
         {
             // Matching is by name text alone, so any identifier with the same spelling anywhere in
@@ -43,7 +43,7 @@ public class UnusedParametersChecker : AbstractVisitorChecker<BasicVisitorContex
             if (parameter.Name.StartsWith(AllowedUnusedPrefix) || usedIdentifiers.Contains(parameter.Name))
                 continue;
                 
-            // Если параметр не используется, выдаем предупреждение
+            // A parameter that is never used gets a warning
             ReportWarning(context, parameter.NameNode, DiagnosticCodes.UnusedParameter, parameter.Name);
         }
 
@@ -58,7 +58,7 @@ public class UnusedParametersChecker : AbstractVisitorChecker<BasicVisitorContex
         // direct children are found too.
         void CollectParametersRecursive(Node node)
         {
-            // Проверяем, является ли узел параметром
+            // Check whether the node is a parameter
             if (node.Type() == "typed_parameter" || node.Type() == "untyped_parameter")
             {
                 var nameNode = node.ChildByFieldName("name");
@@ -75,7 +75,7 @@ public class UnusedParametersChecker : AbstractVisitorChecker<BasicVisitorContex
                 }
             }
             
-            // Продолжаем обход дочерних узлов
+            // Continue into the child nodes
             for (uint i = 0; i < node.ChildCount(); i++)
             {
                 var child = node.Child(i);
@@ -96,11 +96,11 @@ public class UnusedParametersChecker : AbstractVisitorChecker<BasicVisitorContex
         
         void CollectIdentifiersRecursive(Node node)
         {
-            // Собираем только узлы идентификаторов, которые являются выражениями (не объявлениями)
+            // Collect only identifiers used as expressions, not declarations
             if (node.Type() == "identifier")
             {
                 var parent = node.Parent();
-                // Проверяем, что это не объявление переменной или параметра
+                // Check that this is not the declaration of a function, class or parameter
                 if (parent != null && 
                     parent.Type() != "function_declaration" &&
                     parent.Type() != "class_declaration" &&
@@ -112,7 +112,7 @@ public class UnusedParametersChecker : AbstractVisitorChecker<BasicVisitorContex
                 }
             }
             
-            // Продолжаем обход дочерних узлов
+            // Continue into the child nodes
             for (uint i = 0; i < node.ChildCount(); i++)
             {
                 var child = node.Child(i);

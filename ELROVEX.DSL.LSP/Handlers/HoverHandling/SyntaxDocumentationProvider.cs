@@ -17,7 +17,7 @@ public class SyntaxDocumentationProvider(
     : IHoverInfoProvider
 {
     /// <summary>
-    /// Фиксированный словарь для сопоставления синтаксического типа с именем в ресурсах с документацией
+    /// Fixed map from a syntax node type to the name of its documentation in the resources
     /// </summary>
     private static readonly Dictionary<string, string> KeywordsToDocumentationName = new()
     {
@@ -53,9 +53,9 @@ public class SyntaxDocumentationProvider(
     }
 
     /// <summary>
-    /// Метод поднимается по дереву снизу-вверх
+    /// Walks up the tree from the node towards the root
     /// </summary>
-    /// <param name="node">Первый узел синтаксического дерева</param>
+    /// <param name="node">The syntax tree node to start from</param>
     private static string? GetDocumentationName(Node node, CancellationToken cancellationToken)
     {
         do

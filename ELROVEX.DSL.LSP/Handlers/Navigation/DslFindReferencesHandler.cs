@@ -86,11 +86,11 @@ public class DslFindReferencesHandler : ReferencesHandlerBase
 
     private bool IsParameter(Node functionNode, string identifierName, string code)
     {
-        // Проверяем, что это параметр функции
+        // Check that this is a parameter of the function
         var parameters = functionNode.ChildByFieldName("parameters");
         if (!parameters.IsPresent()) return false;
 
-        // Ищем определение параметра
+        // Look for the parameter's definition
         var parameterDefinition = functionNode.FindParameterDefinition(identifierName, code);
         return parameterDefinition != null;
     }

@@ -40,14 +40,14 @@ public class DslGoToDefinitionHandler : DefinitionHandlerBase
         // the definition lookup, or a declaration would resolve to itself.
         if (IsParameterDefinition(node))
         {
-            // Если это определение параметра, ищем все использования
+            // On a parameter's definition, look for all its uses
             var usages = functionNode.FindParameterUsages(identifierName, document.Code);
             // A parameter that is never used gives null, so the client shows no target instead of
             // an empty jump.
             if (usages.Count == 0)
                 return Task.FromResult<LocationOrLocationLinks?>(null);
 
-            // Если найдено только одно использование, возвращаем его
+            // A single use is returned on its own
             if (usages.Count == 1)
             {
                 var singleLocation = new Location
@@ -58,7 +58,7 @@ public class DslGoToDefinitionHandler : DefinitionHandlerBase
                 return Task.FromResult<LocationOrLocationLinks?>(new LocationOrLocationLinks(singleLocation));
             }
 
-            // Если найдено несколько использований, возвращаем все
+            // Several uses are all returned
             return Task.FromResult<LocationOrLocationLinks?>(new LocationOrLocationLinks(
                 usages.Select(n => new LocationOrLocationLink(new Location
                 {
@@ -68,7 +68,7 @@ public class DslGoToDefinitionHandler : DefinitionHandlerBase
             ));
         }
 
-        // Если это использование параметра, ищем его определение
+        // On a use of a parameter, look for its definition
         var definition = functionNode.FindParameterDefinition(identifierName, document.Code);
         // The identifier is not a parameter of the containing function, for example a local or
         // global name, so there is nothing to navigate to.
@@ -88,13 +88,13 @@ public class DslGoToDefinitionHandler : DefinitionHandlerBase
 
     private static Node? FindNodeAtPosition(Node root, uint offset)
     {
-        // Сначала пробуем найти узел в точной позиции
+        // First try the node at the exact position
         var node = root.DescendantForOffsetRange(offset, offset);
         // The left-neighbour fallback is the same as in the references handler: a cursor right
         // after an identifier still resolves to that identifier.
         if (node != null && node.Type() == "identifier") return node;
 
-        // Если не нашли, пробуем найти узел немного левее курсора
+        // If none is found there, try the node just left of the cursor
         if (offset > 0)
             node = root.DescendantForOffsetRange(offset - 1, offset - 1);
 
