@@ -15,7 +15,7 @@ public class TestDirectoriesUtils
 		var relativeDir = currNamespace[("ELROVEX.DSL.LSP.Tests.".Length)..].Replace(".", "/");
 
 		// Assumes the working directory is three levels below the project folder, as in
-		// bin/Debug/net8.0.
+		// bin/Debug/net10.0.
 		var projectDirPath = Directory.GetParent(Environment.CurrentDirectory)!.Parent!.Parent!.FullName;
 		return Path.Combine(projectDirPath, relativeDir, "TestData/");
 	}

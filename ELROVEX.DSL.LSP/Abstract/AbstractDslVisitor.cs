@@ -41,10 +41,6 @@ public abstract class AbstractDslVisitor<TResult, TContext>
     public abstract TResult VisitTaintExpr(Node node, TContext context);
     public abstract TResult VisitFilter(Node node, TContext context);
     public abstract TResult VisitError(Node node, TContext context);
-
-    protected AbstractDslVisitor()
-    {
-    }
 }
 
 /// <summary>

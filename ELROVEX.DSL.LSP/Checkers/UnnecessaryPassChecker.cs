@@ -59,7 +59,7 @@ public class UnnecessaryPassChecker : AbstractVisitorChecker<BasicVisitorContext
         var statements = new List<Node>();
         var emptyDeclarations = new List<Node>();
 
-        // Iterate through all children, including anonymous ones (semicolons)
+        // Iterate through all children, including anonymous tokens
         for (var i = 0u; i < declarationsBlockNode.ChildCount(); i++)
         {
             var child = declarationsBlockNode.Child(i);
@@ -99,7 +99,7 @@ public class UnnecessaryPassChecker : AbstractVisitorChecker<BasicVisitorContext
         var statements = new List<Node>();
         var emptyDeclarations = new List<Node>();
 
-        // Iterate through all children, including anonymous ones (semicolons)
+        // Iterate through all children, including anonymous tokens
         for (var i = 0u; i < blockNode.ChildCount(); i++)
         {
             var child = blockNode.Child(i);
